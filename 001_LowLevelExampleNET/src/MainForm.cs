@@ -14,6 +14,8 @@ namespace LowLevelExample.NET
     using TORRADOR.Readers.FullPage.LowLevel;
     using TORRADOR.Readers.Modules;
     using Reader = TORRADOR.Readers.Modules.Reader;
+    using DataDelegate = TORRADOR.Readers.FullPage.LowLevel.DataDelegate;
+    using EventDelegate = TORRADOR.Readers.FullPage.LowLevel.EventDelegate;
 
     /// <summary>
     /// MainForm

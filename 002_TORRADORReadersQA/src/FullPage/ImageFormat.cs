@@ -11,6 +11,7 @@ namespace TORRADOR.Readers.QA.FullPage
 		GDIPLUSBITMAP,	//Returns the image in Bitmap format to the unmanaged library
 		JPEG,			//Returns an image in JPEG format
 		PNG,			//Returns an image in PNG format
-		BMP				//Returns an image in BMP format
+		BMP,				//Returns an image in BMP format
+		IF_NO_IMAGE		//No image: no conversion is made
 	}
 }

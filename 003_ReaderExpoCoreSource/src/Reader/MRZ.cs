@@ -1,5 +1,4 @@
 using TORRADOR.Readers.FullPage;
-using TORRADOR.Readers.FullPage.BiometricDocument.MachineReadableZone;
 
 namespace ReaderExpoCore.Source.Reader
 {

@@ -10,7 +10,6 @@ using System.Threading;
 using Microsoft.Win32;
 using TORRADOR.Readers;
 using TORRADOR.Readers.FullPage;
-using TORRADOR.Readers.Modules.RF;
 using ReaderExpoCore.Source.Utils;
 using ReaderExpoCore.Source.FloatingPanel;
 using ReaderExpoCore.Source.Interface;
@@ -841,7 +840,7 @@ namespace ReaderExpoCore.Source.Reader
             string fileName = "";
             byte[] rawData = null;
             // With saving off, no type is examined.
-            bool shouldSave = prSaveImages != SaveImages.None;
+            bool shouldSave = prSaveImages != SaveImages.SaveNone;
 
             if (shouldSave)
             {
@@ -891,7 +890,7 @@ namespace ReaderExpoCore.Source.Reader
             string fileName = "";
             string textData = "";
             // Only the unformatted code line is written as text.
-            bool shouldSave = prSaveImages != SaveImages.None;
+            bool shouldSave = prSaveImages != SaveImages.SaveNone;
 
             if (shouldSave)
             {
@@ -928,7 +927,7 @@ namespace ReaderExpoCore.Source.Reader
         private void HandleSaveImages(DataType aDataType, object aData)
         {
             string fileName = "";
-            bool shouldSave = (prSaveImages != SaveImages.None);
+            bool shouldSave = (prSaveImages != SaveImages.SaveNone);
             // Null payloads are never saved as images.
             shouldSave &= aData != null;
             if (shouldSave)

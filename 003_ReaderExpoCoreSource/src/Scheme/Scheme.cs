@@ -265,7 +265,7 @@ namespace ReaderExpoCore.Source.Scheme
 
               if (panelManager.HasPanel(panelItemEnum))
               {
-              PanelParams panelParams = panelManager.GetPanel( panelItemEnum ).RequiredFeatures;
+              List<EnumContainer> panelParams = panelManager.GetPanel( panelItemEnum ).RequiredFeatures;
                   // Loop through all of this floatingpanel's required features to determine what FeatureParams are needed to use this panel
                   foreach ( EnumContainer panelParam in panelParams )
                   {

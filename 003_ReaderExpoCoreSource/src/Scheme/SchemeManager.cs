@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ReaderExpoCore.Source.FloatingPanel.PUDrawDesktop;
-using ReaderExpoCore.Source.FloatingPanel.CameraControls;
 using ReaderExpoCore.Source.FloatingPanel;
 using ReaderExpoCore.Source.Utils;
 using System.Windows.Forms;
@@ -12,7 +10,6 @@ using ReaderExpoCore.Source;
 using ReaderExpoCore.Source.Scheme.Serialiser;
 using System.Drawing;
 using System.Xml;
-using ReaderExpoCore.Source.FloatingPanel.TransportControl;
 
 namespace ReaderExpoCore.Source.Scheme
 {

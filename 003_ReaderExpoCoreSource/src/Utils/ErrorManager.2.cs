@@ -1,6 +1,5 @@
 using System.ComponentModel;
 
-using ReaderExpoCore.Source.Logging;
 
 namespace ReaderExpoCore.Source.Utils {
     /// <summary>

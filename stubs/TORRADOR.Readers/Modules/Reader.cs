@@ -1,0 +1,50 @@
+// Stand-in for the reader SDK's low-level Reader module (logging, settings, error handler).
+using System;
+using TORRADOR.Readers.FullPage;
+
+namespace TORRADOR.Readers.Modules
+{
+    public static class Reader
+    {
+        private static ErrorDelegate prErrorHandler;
+
+        /// <summary>The error callback set with SetErrorHandler, for the other modules.</summary>
+        internal static void ReportError(ErrorCode aErrorCode, string aMessage)
+        {
+            StandIn.Log("Error " + aErrorCode + ": " + aMessage);
+            ErrorDelegate handler = prErrorHandler;
+            if (handler != null)
+            {
+                handler(aErrorCode, aMessage);
+            }
+        }
+
+        public static ErrorCode InitialiseLogging(bool aEnabled, int aLogLevel, int aLogMask, string aFileName)
+        {
+            StandIn.SetLogFile(aEnabled ? aFileName : null);
+            return ErrorCode.SUCCESS;
+        }
+
+        public static void ShutdownLogging()
+        {
+            StandIn.SetLogFile(null);
+        }
+
+        public static ErrorCode LoadSettings(out ReaderSettings aSettings)
+        {
+            ErrorCode result = StandIn.LoadSettings(out aSettings);
+            StandIn.Log("LoadSettings: " + result);
+            return result;
+        }
+
+        public static void SetErrorHandler(ErrorDelegate aErrorHandler, IntPtr aParam)
+        {
+            prErrorHandler = aErrorHandler;
+        }
+
+        public static void DestroyCachedData()
+        {
+            Imaging.FreeImages();
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace ReaderSuite.Tests
+{
+    /// <summary>
+    /// Runs a form on its own STA thread with a message loop, as Main does, and lets a test act on
+    /// it there: click its buttons, read its private controls, and answer its message boxes.
+    /// </summary>
+    public sealed class FormHarness<T> : IDisposable where T : Form
+    {
+        private readonly Thread prThread;
+        private readonly ManualResetEvent prReady = new ManualResetEvent(false);
+
+        public FormHarness(Func<T> aCreate)
+        {
+            prThread = new Thread(() =>
+            {
+                Form = aCreate();
+                Form.Shown += (s, e) => prReady.Set();
+                Application.Run(Form);
+            });
+            prThread.SetApartmentState(ApartmentState.STA);
+            prThread.IsBackground = true;
+            prThread.Start();
+            if (!prReady.WaitOne(TimeSpan.FromSeconds(30)))
+            {
+                throw new TimeoutException("The form did not open");
+            }
+        }
+
+        public T Form { get; private set; }
+
+        /// <summary>Runs aAction on the form's thread and returns its result.</summary>
+        public TResult Ui<TResult>(Func<TResult> aAction)
+        {
+            return (TResult)Form.Invoke(aAction);
+        }
+
+        public void Ui(Action aAction)
+        {
+            Form.Invoke(aAction);
+        }
+
+        /// <summary>A private field of the form (its controls are fields).</summary>
+        public TField Field<TField>(string aName)
+        {
+            FieldInfo field = typeof(T).GetField(aName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            return Ui(() => (TField)field.GetValue(Form));
+        }
+
+        /// <summary>Clicks a button as a user would; a message box it opens stays open.</summary>
+        public void Click(string aButton)
+        {
+            Button button = Field<Button>(aButton);
+            Form.BeginInvoke(new Action(button.PerformClick));
+            Ui(() => 0);
+        }
+
+        /// <summary>Waits until aCondition (run on the form's thread) holds.</summary>
+        public bool WaitFor(Func<bool> aCondition, int aSeconds = 20)
+        {
+            DateTime end = DateTime.Now.AddSeconds(aSeconds);
+            while (DateTime.Now < end)
+            {
+                if (Ui(aCondition))
+                {
+                    return true;
+                }
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Waits for a message box, closes it and returns its caption and text ("" when none
+        /// opened within aSeconds).
+        /// </summary>
+        public string TakeMessageBox(int aSeconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(aSeconds);
+            while (DateTime.Now < end)
+            {
+                string text = Ui(() =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                    if (box == null)
+                    {
+                        return null;
+                    }
+                    FieldInfo message = box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    string result = box.Text + ": " + (message == null ? "" : message.GetValue(box));
+                    box.Close();
+                    return result;
+                });
+                if (text != null)
+                {
+                    return text;
+                }
+                Thread.Sleep(50);
+            }
+            return "";
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Form.Invoke(new Action(Form.Close));
+            }
+            catch (Exception)
+            {
+            }
+            prThread.Join(TimeSpan.FromSeconds(10));
+        }
+    }
+}
