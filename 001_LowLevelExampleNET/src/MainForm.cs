@@ -1333,7 +1333,7 @@ namespace LowLevelExample.NET
                                 {
                                     // photo could be JPEG 2000 - convert it to a format the Bitmap class can read
                                     byte[] jpgStream = null;
-                                    Imaging.ConvertFormat(ImageFormats.JPEG_2000, managedBuffer, out jpgStream);
+                                    Imaging.ConvertFormat(ImageFormats.Jpeg, managedBuffer, out jpgStream);
 
                                     // If the conversion yields nothing, aImage stays null.
                                     if (jpgStream != null)
