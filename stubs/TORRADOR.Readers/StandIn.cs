@@ -35,6 +35,25 @@ namespace TORRADOR.Readers
 
         public static string UHFDir { get { return Path.Combine(ReaderDir, "uhf"); } }
 
+        /// <summary>
+        /// The device's worker thread. Camera and Imaging queue their commands on it, so pictures
+        /// are processed in the order they were taken.
+        /// </summary>
+        internal static readonly CommandQueue DeviceQueue = new CommandQueue();
+
+        /// <summary>Runs aCommand at once (a blocking call) or queues it on the device's worker thread.</summary>
+        internal static void RunOnDevice(bool aBlocking, Action aCommand)
+        {
+            if (aBlocking)
+            {
+                aCommand();
+            }
+            else
+            {
+                DeviceQueue.Post(aCommand);
+            }
+        }
+
         /// <summary>Reads reader.cfg into a ReaderSettings; its folders are made when missing.</summary>
         public static ErrorCode LoadSettings(out ReaderSettings aSettings)
         {

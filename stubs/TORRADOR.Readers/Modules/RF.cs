@@ -22,24 +22,28 @@ namespace TORRADOR.Readers.Modules
             EF_DG1, EF_DG2, EF_DG3, EF_DG4, EF_DG5, EF_DG6, EF_DG7, EF_DG8, EF_DG9, EF_DG10, EF_DG11, EF_DG12, EF_DG13, EF_DG14
         }
 
+        private static bool prInitialised;
+
         public static ErrorCode Initialise(RFIDSettings aSettings, DataDelegate aDataCallback, EventDelegate aEventCallback, bool aReserved1, bool aReserved2, IntPtr aParam)
         {
-            throw new NotImplementedException();
+            // A reader without an RF antenna has no RF module to initialise.
+            prInitialised = aSettings.puHasAntenna;
+            return prInitialised ? ErrorCode.SUCCESS : ErrorCode.NoDeviceFound;
         }
 
         public static bool IsInitialised()
         {
-            throw new NotImplementedException();
+            return prInitialised;
         }
 
         public static void CancelQueue()
         {
-            throw new NotImplementedException();
         }
 
         public static ErrorCode Shutdown()
         {
-            throw new NotImplementedException();
+            prInitialised = false;
+            return ErrorCode.SUCCESS;
         }
 
         public static ErrorCode OpenEx(bool aBlocking, string aCodeline, int aAntennaMode, int aMaxAPDUAttempts, int aBaudRate, bool aReserved, EventDelegate aEventCallback, IntPtr aParam, ErrorDelegate aErrorCallback, int aSequenceNum, PASSPORT_APPLICATION aApplication)

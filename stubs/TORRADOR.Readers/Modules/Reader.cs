@@ -19,6 +19,18 @@ namespace TORRADOR.Readers.Modules
             }
         }
 
+        /// <summary>Reports an error to aErrorCallback, or to the error handler when that is null.</summary>
+        internal static void ReportError(ErrorDelegate aErrorCallback, ErrorCode aErrorCode, string aMessage)
+        {
+            if (aErrorCallback == null)
+            {
+                ReportError(aErrorCode, aMessage);
+                return;
+            }
+            StandIn.Log("Error " + aErrorCode + ": " + aMessage);
+            aErrorCallback(aErrorCode, aMessage);
+        }
+
         public static ErrorCode InitialiseLogging(bool aEnabled, int aLogLevel, int aLogMask, string aFileName)
         {
             StandIn.SetLogFile(aEnabled ? aFileName : null);
