@@ -1323,10 +1323,10 @@ namespace LowLevelExample.NET
                                     {
                                         istream.Write(managedBuffer, 0, managedBuffer.Length);
                                         istream.Seek(0, SeekOrigin.Begin);
-                                        // Bitmap throws when the bytes are not in a format GDI+
-                                        // reads, which sends control to the JPEG 2000 conversion
-                                        // below.
-                                        aImage = new Bitmap(istream);
+                                        // Image.FromStream throws when the bytes are not in a
+                                        // format GDI+ reads (Mono's Bitmap(Stream) does not), which
+                                        // sends control to the JPEG 2000 conversion below.
+                                        aImage = Image.FromStream(istream);
                                     }
                                 }
                                 catch (Exception )

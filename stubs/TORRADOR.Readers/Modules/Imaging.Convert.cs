@@ -80,7 +80,7 @@ namespace TORRADOR.Readers.Modules
                     RedirectStandardError = true,
                     CreateNoWindow = true
                 };
-                using (Process process = Process.Start(start))
+                using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(start))
                 {
                     process.StandardOutput.ReadToEndAsync();
                     string errors = process.StandardError.ReadToEnd();

@@ -181,15 +181,7 @@ namespace TORRADOR.Readers.Modules
         /// <summary>Reports an error to the call's error callback, or else to the SetErrorHandler one.</summary>
         private static ErrorCode Fail(ErrorDelegate aErrorCallback, ErrorCode aErrorCode, string aMessage)
         {
-            if (aErrorCallback == null)
-            {
-                Reader.ReportError(aErrorCode, aMessage);
-            }
-            else
-            {
-                StandIn.Log("Error " + aErrorCode + ": " + aMessage);
-                aErrorCallback(aErrorCode, aMessage);
-            }
+            Reader.ReportError(aErrorCallback, aErrorCode, aMessage);
             return aErrorCode;
         }
 
