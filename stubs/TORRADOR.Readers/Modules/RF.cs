@@ -50,6 +50,7 @@ namespace TORRADOR.Readers.Modules
             if (!aSettings.puHasAntenna)
             {
                 StandIn.Log("RF.Initialise: the reader has no RF antenna");
+                prInitialised = false;
                 return ErrorCode.NoDeviceFound;
             }
             prChip = null;
