@@ -97,5 +97,69 @@ namespace ReaderSuite.Tests
                 Assert.True(harness.WaitFor(() => Codeline(harness) == Passport2.Replace('\r', '\n') && Shows(harness, "VisibleImage", Color.Blue)));
             });
         }
+
+        [Fact]
+        public void InitialiseShowsTheErrorWithoutSettingsAndWorksOnceTheyArePutRight()
+        {
+            WithReader(null, (harness, reader) =>
+            {
+                File.Delete("LowLevelExample.Net.log");
+                harness.Click("Initialise");
+                Assert.Equal("Error: FileNotFound", harness.TakeMessageBox());
+                File.WriteAllText(Path.Combine(reader, "reader.cfg"), "LogDir=logs\nRFAntenna=false\n");
+                harness.Click("Initialise");
+                TabControl tabs = harness.Field<TabControl>("tabControlMain");
+                Assert.True(harness.WaitFor(() => !tabs.TabPages.Cast<TabPage>().Any(t => t.Text == "RF Data")));
+                Assert.True(harness.Ui(() => harness.Field<Button>("ReadDocument").Enabled && harness.Field<Button>("Shutdown").Enabled));
+                Assert.False(harness.Ui(() => harness.Field<Button>("buttonEjectDocument").Enabled));
+                Assert.True(Directory.Exists(Path.Combine(reader, "logs")));
+                Assert.Contains("Signal INIT", File.ReadAllText("LowLevelExample.Net.log"));
+            });
+        }
+
+        [Fact]
+        public void TwoSidedReadShowsBothSidesWithTheRearCodelineAndEjectTakesTheDocumentOff()
+        {
+            WithReader("SplitImage=true\n", (harness, reader) =>
+            {
+                Place(reader, 1, Color.Red, null);
+                Place(reader, 2, Color.Lime, Passport);
+                harness.Click("Initialise");
+                Assert.True(harness.WaitFor(() => harness.Field<Button>("buttonEjectDocument").Enabled));
+                harness.Click("ReadDocument");
+                Assert.True(harness.WaitFor(() => Codeline(harness) == Passport.Replace('\r', '\n') && Shows(harness, "VisibleImage", Color.Red) && Shows(harness, "VisibleImageSide2", Color.Lime)));
+
+                harness.Click("buttonEjectDocument");
+                harness.Ui(() => harness.Field<Label>("Codeline").Text = "");
+                harness.Click("ReadDocument");
+                Thread.Sleep(500);
+                Assert.Equal("", Codeline(harness));
+                Place(reader, 2, Color.Blue, Passport2);
+                Assert.True(harness.WaitFor(() => Codeline(harness) == Passport2.Replace('\r', '\n') && Shows(harness, "VisibleImageSide2", Color.Blue)));
+            });
+        }
+
+        [Fact]
+        public void ShutdownStopsAWaitingReadAndInitialiseWorksAgain()
+        {
+            WithReader("SplitImage=false\n", (harness, reader) =>
+            {
+                harness.Click("Initialise");
+                harness.Click("ReadDocument");
+                harness.Click("Shutdown");
+                Assert.True(harness.Ui(() => harness.Field<Button>("Initialise").Enabled));
+                foreach (string button in new[] { "ReadDocument", "Shutdown", "buttonEjectDocument" })
+                {
+                    Assert.False(harness.Ui(() => harness.Field<Button>(button).Enabled), button);
+                }
+                Place(reader, 1, Color.Red, Passport);
+                Thread.Sleep(600);
+                Assert.Equal("", Codeline(harness));
+
+                harness.Click("Initialise");
+                harness.Click("ReadDocument");
+                Assert.True(harness.WaitFor(() => Codeline(harness) == Passport.Replace('\r', '\n') && Shows(harness, "VisibleImage", Color.Red)));
+            });
+        }
     }
 }
