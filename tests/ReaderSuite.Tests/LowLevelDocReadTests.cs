@@ -152,11 +152,11 @@ namespace ReaderSuite.Tests
                 {
                     Assert.False(harness.Ui(() => harness.Field<Button>(button).Enabled), button);
                 }
+                harness.Click("Initialise");
                 Place(reader, 1, Color.Red, Passport);
                 Thread.Sleep(600);
                 Assert.Equal("", Codeline(harness));
 
-                harness.Click("Initialise");
                 harness.Click("ReadDocument");
                 Assert.True(harness.WaitFor(() => Codeline(harness) == Passport.Replace('\r', '\n') && Shows(harness, "VisibleImage", Color.Red)));
             });
