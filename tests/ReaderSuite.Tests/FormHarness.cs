@@ -3,6 +3,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
+
+// The forms and the stand-in reader are process-wide: Mono's modal boxes disable every open form,
+// so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ReaderSuite.Tests
 {
