@@ -172,7 +172,12 @@ namespace TORRADOR.Readers.QA.Interop
           originalBitmap = new Bitmap(byteArrayInputStream);
 
           retBitmap = new Bitmap(originalBitmap.Width, originalBitmap.Height, originalBitmap.PixelFormat);
-          retBitmap.SetResolution(originalBitmap.HorizontalResolution, originalBitmap.VerticalResolution);
+          // Mono's libgdiplus reports 0 dpi for every BMP, which SetResolution rejects; such a
+          // bitmap keeps the default resolution.
+          if (originalBitmap.HorizontalResolution > 0)
+          {
+            retBitmap.SetResolution(originalBitmap.HorizontalResolution, originalBitmap.VerticalResolution);
+          }
 
           if (originalBitmap.PixelFormat == PixelFormat.Format8bppIndexed)
           {
@@ -356,12 +361,26 @@ namespace TORRADOR.Readers.QA.Interop
     internal static TestResult PtrToTestResult(IntPtr aDataPtr, int aDataLength)
       {
       // No null pointer check; the native struct layout must match TestResult field for field.
-      return (TestResult)Marshal.PtrToStructure(aDataPtr, typeof(TestResult));
+      // Mono's PtrToStructure cannot convert BStr fields, so each field is read at its offset.
+      TestResult ret = new TestResult();
+      ret.puTestID = (TestID)Marshal.ReadInt32(aDataPtr, (int)Marshal.OffsetOf(typeof(TestResult), "puTestID"));
+      ret.puTestGroupName = PtrToBStrField(aDataPtr, typeof(TestResult), "puTestGroupName");
+      ret.puName = PtrToBStrField(aDataPtr, typeof(TestResult), "puName");
+      ret.puResult = (Result)Marshal.ReadInt32(aDataPtr, (int)Marshal.OffsetOf(typeof(TestResult), "puResult"));
+      return ret;
     }
 
     internal static TravelDocType PtrToQATravelDocType(IntPtr aDataPtr, int aDataLength)
     {
-      return (TravelDocType)Marshal.PtrToStructure(aDataPtr, typeof(TravelDocType));
+      TravelDocType ret = new TravelDocType();
+      ret.puID = Marshal.ReadInt32(aDataPtr, (int)Marshal.OffsetOf(typeof(TravelDocType), "puID"));
+      ret.puDocName = PtrToBStrField(aDataPtr, typeof(TravelDocType), "puDocName");
+      return ret;
+    }
+
+    private static string PtrToBStrField(IntPtr aDataPtr, Type aType, string aField)
+    {
+      return Marshal.PtrToStringBSTR(Marshal.ReadIntPtr(aDataPtr, (int)Marshal.OffsetOf(aType, aField)));
     }
 
     internal static CodelineTestResult PtrToQACodelineResult(IntPtr aDataPtr, int aDataLength)
