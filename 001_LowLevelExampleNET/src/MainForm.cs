@@ -255,6 +255,7 @@ namespace LowLevelExample.NET
             // tabControlMain
             // 
             this.tabControlMain.Controls.Add(this.tabPageDocRead);
+            this.tabControlMain.Controls.Add(this.tabPageUHF);
             this.tabControlMain.Controls.Add(this.tabPageRFData);
             this.tabControlMain.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabControlMain.Location = new System.Drawing.Point(0, 0);
@@ -1282,6 +1283,22 @@ namespace LowLevelExample.NET
             {
                 switch (aSequenceNum)
                 {
+                    case SEQ_NO_UHF_GETEPC:
+                    case SEQ_NO_UHF_GETTID:
+                    case SEQ_NO_UHF_GETMEM:
+                    case SEQ_NO_UHF_GETTAGSINFIELD:
+                    case SEQ_NO_UHF_GETTAGMEMFROMAMP:
+                        {
+                            // The tag bytes are shown as hex in the UHF output box.
+                            if ((aDataPtr != IntPtr.Zero) && (aDataLen > 0))
+                            {
+                                byte[] pDataList = new byte[aDataLen];
+                                Marshal.Copy(aDataPtr, pDataList, 0, aDataLen);
+                                txtUHFOutput.Text += ConvertBufferToHex(pDataList) + "\r\n";
+                            }
+                            break;
+                        }
+
                     case (int)CommandType.OP_DECODE_DATA_GROUP_DG1:
                         {
                             // The DG1 result is ASCII MRZ text appended to the UHF output box; a

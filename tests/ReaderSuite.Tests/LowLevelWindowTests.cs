@@ -5,6 +5,7 @@ using Xunit;
 
 namespace ReaderSuite.Tests
 {
+    [Collection("ReaderStandIn")]
     public class LowLevelWindowTests
     {
         [Fact]
@@ -16,6 +17,7 @@ namespace ReaderSuite.Tests
                 string[] names = harness.Ui(() => tabs.TabPages.Cast<TabPage>().Select(t => t.Text).ToArray());
                 Assert.Contains("Doc Read", names);
                 Assert.Contains("RF Data", names);
+                Assert.Contains("UHF", names);
                 Assert.True(harness.Ui(() => harness.Field<Button>("Initialise").Enabled));
                 foreach (string button in new[] { "ReadDocument", "Shutdown", "buttonEjectDocument", "buttonInitUHF", "buttonGetEPC" })
                 {
