@@ -1,0 +1,334 @@
+// The ONE ReaderExpoCore instance of the test process, shared by every test that needs it.
+//
+// RULES for tests that use CoreManager (core and scheme developers):
+// - CoreManager is a process-wide singleton that cannot be re-created, so no test calls
+//   CoreManager.CreateInstance itself: it marks its class [Collection("ReaderStandIn")] and takes
+//   CoreFixture in its constructor. The fixture is the collection fixture of "ReaderStandIn", the
+//   collection every developer uses for tests touching the reader stand-in, so core tests never
+//   run in parallel with those (the core drives the same stand-in); do not declare another
+//   [CollectionDefinition("ReaderStandIn")].
+// - Run core calls on the core's UI thread: fixture.Ui(() => ...); wait with fixture.WaitFor.
+// - Never call CoreManager.Instance.Deinitialise() or ReaderManager.Deinitialise(), nor anything
+//   that raises MessageLevel.SeriousError (it ends the process): try those in the example.
+// - Leave the core as you found it: deactivate the panels you activated and commit, hide the
+//   scheme you showed, put the reader back to Asleep, turn image saving off (Config), empty the
+//   window (ClearWindow), take off any Reply you set.
+// - The stand-in reader keeps the fixture's reader folder (ReaderDir, its cfg folder CfgDir) for
+//   its whole session, whatever TORRADOR_READER_DIR later says; the fixture restores that variable
+//   once the core is up.
+// - The test-made enums and subclasses below are the caller's part (a front end defines its own).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using ReaderExpoCore.Source;
+using ReaderExpoCore.Source.Feature;
+using ReaderExpoCore.Source.FloatingPanel;
+using ReaderExpoCore.Source.FloatingWindow;
+using ReaderExpoCore.Source.Interface;
+using ReaderExpoCore.Source.Reader;
+using ReaderExpoCore.Source.Utils;
+using TORRADOR.Readers.FullPage;
+using ReaderState = ReaderExpoCore.Source.Reader.ReaderState;
+using Xunit;
+using ErrorEventArgs = ReaderExpoCore.Source.Utils.ErrorEventArgs;
+
+namespace ReaderSuite.Tests
+{
+    [CollectionDefinition("ReaderStandIn")]
+    public class ReaderStandInCollection : ICollectionFixture<CoreFixture>
+    {
+    }
+
+    public sealed class CoreFixture : IDisposable
+    {
+        private readonly object prLock = new object();
+        private readonly List<InterfaceEventArgs> prEvents = new List<InterfaceEventArgs>();
+        private readonly List<ErrorEventArgs> prErrors = new List<ErrorEventArgs>();
+        private readonly ManualResetEvent prInitialised = new ManualResetEvent(false);
+        private readonly Thread prThread;
+
+        public CoreFixture()
+        {
+            ReaderDir = Path.Combine(Path.GetTempPath(), "core-reader-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(ReaderDir, "window"));
+            File.WriteAllLines(Path.Combine(ReaderDir, "reader.cfg"), new[] { "Reader=true", "Plugins=PluginA,PluginB" });
+            CfgDir = Path.Combine(ReaderDir, "cfg");
+            string previousDir = Environment.GetEnvironmentVariable("TORRADOR_READER_DIR");
+            Environment.SetEnvironmentVariable("TORRADOR_READER_DIR", ReaderDir);
+            Config = new Dictionary<ConfigSetting, object>
+            {
+                { ConfigSetting.LastUserScheme, "" }, { ConfigSetting.LoggingEnabled, false },
+                { ConfigSetting.SaveImages, SaveImages.SaveNone }, { ConfigSetting.SaveImagesLocation, "" },
+                { ConfigSetting.LastSaveImagesIndex, 0 }, { ConfigSetting.SaveImagesEncoding, ImageEncoding.PNG }
+            };
+            prThread = new Thread(() =>
+            {
+                Form = new Form { Text = "Core tests", Size = new Size(1000, 700) };
+                Panel = new Panel { Dock = DockStyle.Fill };
+                Form.Controls.Add(Panel);
+                Form.Load += (s, e) =>
+                {
+                    try
+                    {
+                        InstanceBeforeCreate = CoreManager.Instance;
+                    }
+                    catch (CoreNotInitialisedException ex)
+                    {
+                        NotInitialisedError = ex;
+                    }
+                    ErrorManager.Instance.ErrorEvent += e2 => { lock (prLock) prErrors.Add(e2); };
+                    CoreManager.CreateInstance(Form, Panel, OnInterface, OnInit, s2 => Config[s2], (s2, v) => { Config[s2] = v; return true; }, OnSchemeInit);
+                };
+                Application.Run(Form);
+            });
+            prThread.SetApartmentState(ApartmentState.STA);
+            prThread.IsBackground = true;
+            prThread.Start();
+            bool ready = prInitialised.WaitOne(TimeSpan.FromSeconds(30)) && WaitFor(() => Events.Any(e => e.Task == TaskType.ReaderStatus && (ReaderState)e.Data == ReaderState.Asleep));
+            StartEvents = Events;
+            Environment.SetEnvironmentVariable("TORRADOR_READER_DIR", previousDir);
+            if (!ready)
+            {
+                throw new TimeoutException("ReaderExpoCore did not call InitCallback");
+            }
+        }
+
+        public string ReaderDir { get; private set; }
+        public string CfgDir { get; private set; }
+        public string WindowDir { get { return Path.Combine(ReaderDir, "window"); } }
+        public Form Form { get; private set; }
+        public Panel Panel { get; private set; }
+        /// <summary>The front end's config, read and written by the config callbacks.</summary>
+        public Dictionary<ConfigSetting, object> Config { get; private set; }
+        public int InitCount { get; private set; }
+        /// <summary>CoreManager.Instance read before CreateInstance: what it threw, or what it gave.</summary>
+        public Exception NotInitialisedError { get; private set; }
+        public CoreManager InstanceBeforeCreate { get; private set; }
+        /// <summary>What the interface got while the core started, up to the reader's Asleep status.</summary>
+        public List<InterfaceEventArgs> StartEvents { get; private set; }
+        public List<string> SchemeInits = new List<string>();
+        /// <summary>What the interface callback returns (e.g. a corrected MRZ); null: nothing.</summary>
+        public Func<InterfaceEventArgs, object> Reply;
+
+        public List<InterfaceEventArgs> Events { get { lock (prLock) return new List<InterfaceEventArgs>(prEvents); } }
+        public List<ErrorEventArgs> Errors { get { lock (prLock) return new List<ErrorEventArgs>(prErrors); } }
+
+        public void ClearRecords()
+        {
+            lock (prLock)
+            {
+                prEvents.Clear();
+                prErrors.Clear();
+            }
+        }
+
+        public T Ui<T>(Func<T> aAction)
+        {
+            return (T)Form.Invoke(aAction);
+        }
+
+        public void Ui(Action aAction)
+        {
+            Form.Invoke(aAction);
+        }
+
+        /// <summary>Waits until aCondition (run on the UI thread) holds.</summary>
+        public bool WaitFor(Func<bool> aCondition, int aSeconds = 20)
+        {
+            DateTime end = DateTime.Now.AddSeconds(aSeconds);
+            while (DateTime.Now < end)
+            {
+                if (Ui(aCondition))
+                {
+                    return true;
+                }
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        /// <summary>Places a document on the window: a small vis.bmp and, when given, codeline.txt.</summary>
+        public void PlaceDocument(string aCodeline, Dictionary<string, byte[]> aChip = null)
+        {
+            ClearWindow();
+            using (Bitmap vis = new Bitmap(12, 8))
+            {
+                using (Graphics g = Graphics.FromImage(vis))
+                {
+                    g.Clear(Color.SteelBlue);
+                }
+                vis.Save(Path.Combine(WindowDir, "vis.bmp"), ImageFormat.Bmp);
+            }
+            if (aCodeline != null)
+            {
+                File.WriteAllText(Path.Combine(WindowDir, "codeline.txt"), aCodeline);
+            }
+            if (aChip != null)
+            {
+                Directory.CreateDirectory(Path.Combine(WindowDir, "chip"));
+                foreach (KeyValuePair<string, byte[]> file in aChip)
+                {
+                    File.WriteAllBytes(Path.Combine(WindowDir, "chip", file.Key), file.Value);
+                }
+            }
+        }
+
+        public void ClearWindow()
+        {
+            Directory.Delete(WindowDir, true);
+            Directory.CreateDirectory(WindowDir);
+        }
+
+        private object OnInterface(InterfaceEventArgs aArgs)
+        {
+            lock (prLock)
+            {
+                prEvents.Add(aArgs);
+            }
+            Func<InterfaceEventArgs, object> reply = Reply;
+            return reply == null ? null : reply(aArgs);
+        }
+
+        private void OnInit()
+        {
+            InitCount++;
+            CoreManager.Instance.FeatureManager.BuildFeatures(typeof(CoreFeatures));
+            AddPanels(CoreManager.Instance.PanelManager[""]);
+            prInitialised.Set();
+        }
+
+        /// <summary>Adds the test panels to every panel manager of the scheme being shown.</summary>
+        private void OnSchemeInit(string aSchemeName)
+        {
+            SchemeInits.Add(aSchemeName);
+            foreach (FloatingPanelManager manager in CoreManager.Instance.PanelManager.Values)
+            {
+                if (manager.GetAllPanelIDs().Count == 0)
+                {
+                    AddPanels(manager);
+                }
+            }
+        }
+
+        private static void AddPanels(FloatingPanelManager aManager)
+        {
+            foreach (FloatingPanel panel in FloatingPanelManager.BuildPanels(typeof(CorePanels)))
+            {
+                aManager.AddPanel(panel);
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Ui(() => CoreManager.Instance.Deinitialise());
+                Thread.Sleep(300);
+                Form.Invoke(new Action(Form.Close));
+                prThread.Join(TimeSpan.FromSeconds(10));
+                Directory.Delete(ReaderDir, true);
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+
+    // ---- The caller's part: test-made features and panels ----
+
+    public enum CoreFeatures
+    {
+        [LocalisedStringRef("Codeline"), InstanceData(typeof(CodelineFeature))] Codeline,
+        [LocalisedStringRef("Images"), InstanceData(typeof(ImagesFeature))] Images
+    }
+
+    public enum CoreFeatureParams
+    {
+        [OnByDefault(true)] VisImage,
+        IRImage
+    }
+
+    public enum CorePanels
+    {
+        [LocalisedStringRef("Read"), InstanceData(typeof(ReadPanel))] ReadPanel,
+        [LocalisedStringRef("Codeline only"), InstanceData(typeof(CodelinePanel))] CodelinePanel
+    }
+
+    public static class Ids
+    {
+        public static EnumContainer Of(Enum aValue)
+        {
+            return new EnumContainer(aValue.GetType(), aValue);
+        }
+    }
+
+    /// <summary>Codeline: puDataToSend.send bit 0x4000 of the stand-in.</summary>
+    public class CodelineFeature : Feature
+    {
+        public CodelineFeature() : base(Ids.Of(CoreFeatures.Codeline)) { }
+        public override void DoActivation(ref ReaderSettings aSettings, List<EnumContainer> aActiveParams) { aSettings.puDataToSend.send |= 0x4000; }
+        public override void DoDeactivation(ref ReaderSettings aSettings) { aSettings.puDataToSend.send &= ~0x4000; }
+        public override bool IsDataRelevent(DataType aDataType) { return aDataType == DataType.DTCodeLineUnformatted; }
+    }
+
+    /// <summary>Images: vis (0x1, on by default) and IR (0x2) as its params choose.</summary>
+    public class ImagesFeature : Feature
+    {
+        public ImagesFeature() : base(Ids.Of(CoreFeatures.Images), new[] { Ids.Of(CoreFeatureParams.VisImage), Ids.Of(CoreFeatureParams.IRImage) }) { }
+
+        public override void DoActivation(ref ReaderSettings aSettings, List<EnumContainer> aActiveParams)
+        {
+            aSettings.puDataToSend.send |= (aActiveParams.Contains(Ids.Of(CoreFeatureParams.VisImage)) ? 0x1 : 0) | (aActiveParams.Contains(Ids.Of(CoreFeatureParams.IRImage)) ? 0x2 : 0);
+        }
+
+        public override void DoDeactivation(ref ReaderSettings aSettings) { aSettings.puDataToSend.send &= ~0x3; }
+        public override bool IsDataRelevent(DataType aDataType) { return aDataType == DataType.DTVis || aDataType == DataType.DTIR; }
+    }
+
+    /// <summary>Shows the codeline and the visible image it receives.</summary>
+    public class ReadPanel : FloatingPanel
+    {
+        private readonly Label prText = new Label { Dock = DockStyle.Top, Height = 40 };
+        private readonly PictureBox prImage = new PictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.Zoom };
+
+        public ReadPanel() : this(CorePanels.ReadPanel, "Read", Ids.Of(CoreFeatures.Codeline), Ids.Of(CoreFeatures.Images)) { }
+
+        protected ReadPanel(CorePanels aID, string aCaption, params EnumContainer[] aFeatures) : base(Ids.Of(aID), aCaption, Capability.None, aFeatures)
+        {
+            ContentContainer.Controls.Add(prImage);
+            ContentContainer.Controls.Add(prText);
+        }
+
+        public string Codeline { get { return prText.Text; } }
+        public Image Picture { get { return prImage.Image; } }
+
+        public override void ProcessData(ReaderData aData)
+        {
+            if (aData.DataType == DataType.DTCodeLineUnformatted)
+            {
+                prText.Text = aData.Data as string;
+            }
+            else if (aData.DataType == DataType.DTVis)
+            {
+                prImage.Image = aData.Data as Bitmap;
+            }
+        }
+
+        public override void ClearContent()
+        {
+            base.ClearContent();
+            prText.Text = "";
+            prImage.Image = null;
+        }
+    }
+
+    public class CodelinePanel : ReadPanel
+    {
+        public CodelinePanel() : base(CorePanels.CodelinePanel, "Codeline", Ids.Of(CoreFeatures.Codeline)) { }
+    }
+}
