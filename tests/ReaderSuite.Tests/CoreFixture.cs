@@ -31,6 +31,7 @@ using ReaderExpoCore.Source.FloatingPanel;
 using ReaderExpoCore.Source.FloatingWindow;
 using ReaderExpoCore.Source.Interface;
 using ReaderExpoCore.Source.Reader;
+using ReaderExpoCore.Source.Scheme;
 using ReaderExpoCore.Source.Utils;
 using TORRADOR.Readers.FullPage;
 using ReaderState = ReaderExpoCore.Source.Reader.ReaderState;
@@ -194,9 +195,43 @@ namespace ReaderSuite.Tests
             return reply == null ? null : reply(aArgs);
         }
 
+        /// <summary>
+        /// Shows a scheme of one panel group holding the test panels, of which aPanels are its
+        /// panels (ShowScheme activates them with the features' default params and commits);
+        /// the scheme is added when missing. Returns its panel manager. Hide it with HideScheme.
+        /// </summary>
+        public FloatingPanelManager ShowCoreScheme(params CorePanels[] aPanels)
+        {
+            string name = "CoreTest" + string.Concat(aPanels);
+            return Ui(() =>
+            {
+                SchemeManager schemes = CoreManager.Instance.SchemeManager;
+                if (!schemes.HasScheme(name))
+                {
+                    List<EnumContainer> ids = aPanels.Select(p => Ids.Of(p)).ToList();
+                    schemes.AddScheme(new Scheme(name, "", new List<PanelDetails> { new PanelDetails(name, ids, ids.Select(p => new Point(10 + 320 * p.IntegerValue, 10)).ToList(), new List<Size>()) },
+                        Keys.None, new List<EnumContainer> { Ids.Of(CoreFeatureParams.VisImage) }, new List<string>(), true));
+                }
+                Assert.True(schemes.ShowScheme(name));
+                return CoreManager.Instance.PanelManager[name];
+            });
+        }
+
+        /// <summary>Hides the shown scheme and commits its panels' deactivations.</summary>
+        public void HideScheme()
+        {
+            Ui(() =>
+            {
+                CoreManager.Instance.SchemeManager.HideScheme(null);
+                CoreManager.Instance.ReaderManager.CommitSettingChanges();
+            });
+        }
+
         private void OnInit()
         {
             InitCount++;
+            Form.KeyPreview = true;
+            Form.KeyDown += CoreManager.Instance.KeyDownEventHandler;
             CoreManager.Instance.FeatureManager.BuildFeatures(typeof(CoreFeatures));
             AddPanels(CoreManager.Instance.PanelManager[""]);
             prInitialised.Set();
@@ -244,7 +279,8 @@ namespace ReaderSuite.Tests
     public enum CoreFeatures
     {
         [LocalisedStringRef("Codeline"), InstanceData(typeof(CodelineFeature))] Codeline,
-        [LocalisedStringRef("Images"), InstanceData(typeof(ImagesFeature))] Images
+        [LocalisedStringRef("Images"), InstanceData(typeof(ImagesFeature))] Images,
+        [LocalisedStringRef("Chip"), InstanceData(typeof(ChipFeature))] Chip
     }
 
     public enum CoreFeatureParams
@@ -267,11 +303,11 @@ namespace ReaderSuite.Tests
         }
     }
 
-    /// <summary>Codeline: puDataToSend.send bit 0x4000 of the stand-in.</summary>
+    /// <summary>Codeline: puDataToSend.send bit 0x4000 of the stand-in, with progress on.</summary>
     public class CodelineFeature : Feature
     {
         public CodelineFeature() : base(Ids.Of(CoreFeatures.Codeline)) { }
-        public override void DoActivation(ref ReaderSettings aSettings, List<EnumContainer> aActiveParams) { aSettings.puDataToSend.send |= 0x4000; }
+        public override void DoActivation(ref ReaderSettings aSettings, List<EnumContainer> aActiveParams) { aSettings.puDataToSend.send |= 0x4000; aSettings.puDataToSend.progress = 1; }
         public override void DoDeactivation(ref ReaderSettings aSettings) { aSettings.puDataToSend.send &= ~0x4000; }
         public override bool IsDataRelevent(DataType aDataType) { return aDataType == DataType.DTCodeLineUnformatted; }
     }
@@ -290,13 +326,22 @@ namespace ReaderSuite.Tests
         public override bool IsDataRelevent(DataType aDataType) { return aDataType == DataType.DTVis || aDataType == DataType.DTIR; }
     }
 
+    /// <summary>Chip data: DT2DStreamPhoto (0x10), DG1 and DG2 (0x20, 0x40).</summary>
+    public class ChipFeature : Feature
+    {
+        public ChipFeature() : base(Ids.Of(CoreFeatures.Chip)) { }
+        public override void DoActivation(ref ReaderSettings aSettings, List<EnumContainer> aActiveParams) { aSettings.puDataToSend.send |= 0x70; }
+        public override void DoDeactivation(ref ReaderSettings aSettings) { aSettings.puDataToSend.send &= ~0x70; }
+        public override bool IsDataRelevent(DataType aDataType) { return aDataType >= DataType.DT2DStreamPhoto && aDataType <= DataType.DT2DStreamDataComplete2; }
+    }
+
     /// <summary>Shows the codeline and the visible image it receives.</summary>
     public class ReadPanel : FloatingPanel
     {
         private readonly Label prText = new Label { Dock = DockStyle.Top, Height = 40 };
         private readonly PictureBox prImage = new PictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.Zoom };
 
-        public ReadPanel() : this(CorePanels.ReadPanel, "Read", Ids.Of(CoreFeatures.Codeline), Ids.Of(CoreFeatures.Images)) { }
+        public ReadPanel() : this(CorePanels.ReadPanel, "Read", Ids.Of(CoreFeatures.Codeline), Ids.Of(CoreFeatures.Images), Ids.Of(CoreFeatures.Chip)) { }
 
         protected ReadPanel(CorePanels aID, string aCaption, params EnumContainer[] aFeatures) : base(Ids.Of(aID), aCaption, Capability.None, aFeatures)
         {

@@ -240,6 +240,11 @@ namespace ReaderExpoCore.Source.FloatingWindow
         /// </summary>
         public void DeactivateAllFloatingWindows()
         {
+            // Works on a copy because DeactivateFloatingWindow removes IDs from prActiveWindows.
+            foreach (Int32 lUniqueID in this.prActiveWindows.ToArray())
+            {
+                DeactivateFloatingWindow(lUniqueID);
+            }
         }
 
         /// <summary>

@@ -178,6 +178,13 @@ namespace ReaderExpoCore.Source.Reader
         /// <param name="aLineCount">Line count of the MRZ document type</param>
         public void MrzCorrection(ref string aMrzLine1, ref string aMrzLine2, ref string aMrzLine3, int aLineCount)
         {
+            MRZ corrected = CoreManager.Instance.InterfaceCallback(new InterfaceEventArgs(TaskType.MRZCorrection, new MRZ(aMrzLine1, aMrzLine2, aMrzLine3, aLineCount))) as MRZ;
+            if (corrected != null)
+            {
+                aMrzLine1 = corrected.Line1;
+                aMrzLine2 = corrected.Line2;
+                aMrzLine3 = corrected.Line3;
+            }
         }
 
         /// <summary>

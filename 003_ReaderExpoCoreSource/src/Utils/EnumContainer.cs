@@ -217,7 +217,7 @@ namespace ReaderExpoCore.Source.Utils
             Enum retVal = null;
 
             System.Type enumType = GetEnumType();
-            if (enumType != null)
+            if (enumType == null)
             {
                 success = false;
             }
