@@ -1323,17 +1323,17 @@ namespace LowLevelExample.NET
                                     {
                                         istream.Write(managedBuffer, 0, managedBuffer.Length);
                                         istream.Seek(0, SeekOrigin.Begin);
-                                        // Bitmap throws when the bytes are not in a format GDI+
-                                        // reads, which sends control to the JPEG 2000 conversion
-                                        // below.
-                                        aImage = new Bitmap(istream);
+                                        // Image.FromStream throws when the bytes are not in a
+                                        // format GDI+ reads (Mono's Bitmap(Stream) does not), which
+                                        // sends control to the JPEG 2000 conversion below.
+                                        aImage = Image.FromStream(istream);
                                     }
                                 }
                                 catch (Exception )
                                 {
                                     // photo could be JPEG 2000 - convert it to a format the Bitmap class can read
                                     byte[] jpgStream = null;
-                                    Imaging.ConvertFormat(ImageFormats.JPEG_2000, managedBuffer, out jpgStream);
+                                    Imaging.ConvertFormat(ImageFormats.Jpeg, managedBuffer, out jpgStream);
 
                                     // If the conversion yields nothing, aImage stays null.
                                     if (jpgStream != null)
