@@ -38,6 +38,10 @@ using ReaderState = ReaderExpoCore.Source.Reader.ReaderState;
 using Xunit;
 using ErrorEventArgs = ReaderExpoCore.Source.Utils.ErrorEventArgs;
 
+// Windows of several test threads drawing at once crash Mono's libgdiplus/pango now and then, so
+// no two test collections run in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ReaderSuite.Tests
 {
     [CollectionDefinition("ReaderStandIn")]
@@ -52,6 +56,8 @@ namespace ReaderSuite.Tests
         private readonly List<ErrorEventArgs> prErrors = new List<ErrorEventArgs>();
         private readonly ManualResetEvent prInitialised = new ManualResetEvent(false);
         private readonly Thread prThread;
+        private Exception prInitError;
+        private volatile string prStage = "starting the UI thread";
 
         public CoreFixture()
         {
@@ -69,11 +75,13 @@ namespace ReaderSuite.Tests
             };
             prThread = new Thread(() =>
             {
+                prStage = "creating the form";
                 Form = new Form { Text = "Core tests", Size = new Size(1000, 700) };
                 Panel = new Panel { Dock = DockStyle.Fill };
                 Form.Controls.Add(Panel);
                 Form.Load += (s, e) =>
                 {
+                    prStage = "creating the core";
                     try
                     {
                         InstanceBeforeCreate = CoreManager.Instance;
@@ -84,7 +92,9 @@ namespace ReaderSuite.Tests
                     }
                     ErrorManager.Instance.ErrorEvent += e2 => { lock (prLock) prErrors.Add(e2); };
                     CoreManager.CreateInstance(Form, Panel, OnInterface, OnInit, s2 => Config[s2], (s2, v) => { Config[s2] = v; return true; }, OnSchemeInit);
+                    prStage = "waiting for the reader";
                 };
+                prStage = "starting the message loop";
                 Application.Run(Form);
             });
             prThread.SetApartmentState(ApartmentState.STA);
@@ -93,9 +103,9 @@ namespace ReaderSuite.Tests
             bool ready = prInitialised.WaitOne(TimeSpan.FromSeconds(30)) && WaitFor(() => Events.Any(e => e.Task == TaskType.ReaderStatus && (ReaderState)e.Data == ReaderState.Asleep));
             StartEvents = Events;
             Environment.SetEnvironmentVariable("TORRADOR_READER_DIR", previousDir);
-            if (!ready)
+            if (!ready || prInitError != null)
             {
-                throw new TimeoutException("ReaderExpoCore did not call InitCallback");
+                throw new TimeoutException("ReaderExpoCore did not call InitCallback; last step: " + prStage + ", events: " + string.Join(", ", prEvents.Select(e => e.Data)), prInitError);
             }
         }
 
@@ -229,12 +239,23 @@ namespace ReaderSuite.Tests
 
         private void OnInit()
         {
-            InitCount++;
-            Form.KeyPreview = true;
-            Form.KeyDown += CoreManager.Instance.KeyDownEventHandler;
-            CoreManager.Instance.FeatureManager.BuildFeatures(typeof(CoreFeatures));
-            AddPanels(CoreManager.Instance.PanelManager[""]);
-            prInitialised.Set();
+            try
+            {
+                InitCount++;
+                Form.KeyPreview = true;
+                Form.KeyDown += CoreManager.Instance.KeyDownEventHandler;
+                CoreManager.Instance.FeatureManager.BuildFeatures(typeof(CoreFeatures));
+                AddPanels(CoreManager.Instance.PanelManager[""]);
+            }
+            catch (Exception ex)
+            {
+                prInitError = ex;
+                throw;
+            }
+            finally
+            {
+                prInitialised.Set();
+            }
         }
 
         /// <summary>Adds the test panels to every panel manager of the scheme being shown.</summary>

@@ -58,7 +58,9 @@ namespace ReaderSuite.Tests
         private ReadPanel ShowReadPanel()
         {
             FloatingPanelManager panels = prCore.ShowCoreScheme(CorePanels.ReadPanel);
-            return prCore.Ui(() => (ReadPanel)panels.GetPanel(Ids.Of(CorePanels.ReadPanel)));
+            ReadPanel panel = prCore.Ui(() => (ReadPanel)panels.GetPanel(Ids.Of(CorePanels.ReadPanel)));
+            Assert.True(prCore.WaitFor(() => panel.Visible), "panel not shown");
+            return panel;
         }
 
         private void Tidy()
