@@ -9,6 +9,7 @@ using System.Text;
 using System.Windows.Forms;
 using ReaderExpoCore.Source;
 using ReaderExpoCore.Source.FloatingPanel;
+using ReaderExpoCore.Source.FloatingWindow;
 using ReaderExpoCore.Source.Interface;
 using ReaderExpoCore.Source.Reader;
 using ReaderExpoCore.Source.Utils;
@@ -90,8 +91,14 @@ namespace ReaderSuite.Tests
         {
             FloatingPanelManager panels = prCore.ShowCoreScheme();
             List<int> committed = new List<int>();
+            FloatingWindow window = prCore.Ui(() => new FloatingWindow(99, "Window", Capability.None));
             try
             {
+                prCore.Ui(() =>
+                {
+                    CoreManager.Instance.FloatingWindowManager["CoreTest"].AddFloatingWindow(window);
+                    CoreManager.Instance.FloatingWindowManager["CoreTest"].ActivateFloatingWindow(99);
+                });
                 prCore.Ui(() =>
                 {
                     Reader.OnSettingsCommitted = s => committed.Add(s.puDataToSend.send);
@@ -117,6 +124,7 @@ namespace ReaderSuite.Tests
                 prCore.Ui(() => Reader.OnSettingsCommitted = null);
                 prCore.HideScheme();
             }
+            Assert.Null(prCore.Ui(() => window.Parent));
             EnumContainer param = Ids.Of(CoreFeatureParams.IRImage);
             param.GetEnumValue();
             Assert.Equal("IRImage", param.EnumTypeString);
