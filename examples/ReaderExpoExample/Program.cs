@@ -52,7 +52,15 @@ namespace ReaderExpoExample
             Controls.Add(ReaderMenu());
             Load += (s, e) => CoreManager.CreateInstance(this, prPanel, OnInterface, OnInit,
                 aSetting => prConfig[aSetting], (aSetting, aValue) => { prConfig[aSetting] = aValue; return true; }, OnSchemeInit);
-            FormClosing += (s, e) => CoreManager.Instance.Deinitialise();
+            // The schemes, with the panels where the user left them, are saved to UserSchemes.xml on closing.
+            FormClosing += (s, e) =>
+            {
+                if (CoreManager.Instance.SchemeManager != null)
+                {
+                    CoreManager.Instance.SchemeManager.SaveSchemes();
+                }
+                CoreManager.Instance.Deinitialise();
+            };
         }
 
         private static ReaderManager Reader { get { return CoreManager.Instance.ReaderManager; } }
