@@ -287,6 +287,8 @@ namespace ReaderSuite.Tests
                 Thread.Sleep(300);
                 Form.Invoke(new Action(Form.Close));
                 prThread.Join(TimeSpan.FromSeconds(10));
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
                 Directory.Delete(ReaderDir, true);
             }
             catch (Exception)

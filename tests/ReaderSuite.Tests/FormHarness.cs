@@ -115,6 +115,10 @@ namespace ReaderSuite.Tests
             {
             }
             prThread.Join(TimeSpan.FromSeconds(10));
+            // The form's fonts are finalized here, while no other test draws: libgdiplus frees
+            // fonts unsafely when a finalizer runs beside a thread drawing text.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 }
