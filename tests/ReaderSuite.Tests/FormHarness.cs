@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -98,6 +99,9 @@ namespace ReaderSuite.Tests
                 });
                 if (text != null)
                 {
+                    // Wait until the box's modal loop has returned, so the form's own code after
+                    // MessageBox.Show has run before the test goes on.
+                    WaitFor(() => new StackTrace().GetFrames().Count(f => f.GetMethod().Name == "RunLoop") < 2);
                     return text;
                 }
                 Thread.Sleep(50);

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -53,17 +52,6 @@ namespace ReaderSuite.Tests
             Assert.True(prHarness.WaitFor(() => Output().EndsWith(aOutput)), aButton + " gave: " + Output());
         }
 
-        /// <summary>
-        /// Takes the message box, then waits until its modal loop has returned: a form closed while
-        /// that loop still runs leaves Mono's Application.Run waiting (the harness then waits 10 s).
-        /// </summary>
-        private string TakeMessageBox()
-        {
-            string box = prHarness.TakeMessageBox();
-            prHarness.WaitFor(() => new StackTrace().GetFrames().Count(f => f.GetMethod().Name == "RunLoop") < 2);
-            return box;
-        }
-
         public void Dispose()
         {
             if (prHarness != null)
@@ -89,7 +77,7 @@ namespace ReaderSuite.Tests
         {
             Open(false);
             prHarness.Click("buttonInitUHF");
-            Assert.Equal("Error: Unable to initialise - ErrorCode [NoDeviceFound]", TakeMessageBox());
+            Assert.Equal("Error: Unable to initialise - ErrorCode [NoDeviceFound]", prHarness.TakeMessageBox());
             Assert.False(UHF.IsInitialised());
         }
 
@@ -121,10 +109,10 @@ namespace ReaderSuite.Tests
             Open(true);
             ClickAndWaitFor("buttonInitUHF", "Initialise success\r\n");
             prHarness.Click("buttonGetEPC");
-            Assert.Equal("Error: Unable to queue GetEPC command - ErrorCode [E_NO_TAG]", TakeMessageBox());
+            Assert.Equal("Error: Unable to queue GetEPC command - ErrorCode [E_NO_TAG]", prHarness.TakeMessageBox());
             ClickAndWaitFor("buttonShutdownUHF", "Shutdown success\r\n");
             prHarness.Click("buttonGetTID");
-            Assert.Equal("Error: Unable to queue GetTID command - ErrorCode [E_NOT_INITIALISED]", TakeMessageBox());
+            Assert.Equal("Error: Unable to queue GetTID command - ErrorCode [E_NOT_INITIALISED]", prHarness.TakeMessageBox());
         }
     }
 }
