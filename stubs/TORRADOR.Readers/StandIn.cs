@@ -41,19 +41,6 @@ namespace TORRADOR.Readers
         /// </summary>
         internal static readonly CommandQueue DeviceQueue = new CommandQueue();
 
-        /// <summary>Runs aCommand at once (a blocking call) or queues it on the device's worker thread.</summary>
-        internal static void RunOnDevice(bool aBlocking, Action aCommand)
-        {
-            if (aBlocking)
-            {
-                aCommand();
-            }
-            else
-            {
-                DeviceQueue.Post(aCommand);
-            }
-        }
-
         /// <summary>Reads reader.cfg into a ReaderSettings; its folders are made when missing.</summary>
         public static ErrorCode LoadSettings(out ReaderSettings aSettings)
         {
@@ -208,6 +195,19 @@ namespace TORRADOR.Readers
                     prWorker.Start();
                 }
                 Monitor.Pulse(prLock);
+            }
+        }
+
+        /// <summary>Runs aCommand at once (a blocking call) or queues it.</summary>
+        public void Run(bool aBlocking, Action aCommand)
+        {
+            if (aBlocking)
+            {
+                aCommand();
+            }
+            else
+            {
+                Post(aCommand);
             }
         }
 

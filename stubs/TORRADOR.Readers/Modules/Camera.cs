@@ -85,7 +85,7 @@ namespace TORRADOR.Readers.Modules
                 return ErrorCode.E_NOT_INITIALISED;
             }
             int cancelCount = prCancelCount;
-            StandIn.RunOnDevice(aBlocking, () =>
+            StandIn.DeviceQueue.Run(aBlocking, () =>
             {
                 bool waited = false;
                 while (cancelCount == prCancelCount && StandIn.DocumentOnWindow() == null)
@@ -117,7 +117,7 @@ namespace TORRADOR.Readers.Modules
             }
             bool split = aCameraSettings.puSplitImage;
             string light = aImageType == (int)ImageType.IR_IMAGE ? "ir" : aImageType == (int)ImageType.UV_IMAGE ? "uv" : "vis";
-            StandIn.RunOnDevice(aBlocking, () =>
+            StandIn.DeviceQueue.Run(aBlocking, () =>
             {
                 Document document = StandIn.DocumentOnWindow();
                 Picture front = document == null ? null : Side(document, light, 1);

@@ -67,7 +67,7 @@ namespace TORRADOR.Readers.Modules
                 Reader.ReportError(aErrorCallback, ErrorCode.E_INVALID_PARAMETER, "PostProcessImage: not a picture of the reader");
                 return ErrorCode.E_INVALID_PARAMETER;
             }
-            StandIn.RunOnDevice(aBlocking, () =>
+            StandIn.DeviceQueue.Run(aBlocking, () =>
             {
                 List<Picture> sides = new List<Picture> { picture };
                 if (aTwoSided && picture.Rear != null)
@@ -153,7 +153,7 @@ namespace TORRADOR.Readers.Modules
                 Reader.ReportError(aErrorCallback, ErrorCode.E_INVALID_PARAMETER, "ReadCodeline: not a picture of the reader");
                 return ErrorCode.E_INVALID_PARAMETER;
             }
-            StandIn.RunOnDevice(aBlocking, () =>
+            StandIn.DeviceQueue.Run(aBlocking, () =>
             {
                 string codeline = picture.Codeline.Length == 0 && side2 != null ? side2.Codeline : picture.Codeline;
                 StandIn.Log("ReadCodeline: " + codeline.Replace('\r', '|'));

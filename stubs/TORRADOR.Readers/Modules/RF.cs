@@ -125,14 +125,14 @@ namespace TORRADOR.Readers.Modules
                 if (aItem == RFItem.DG1)
                 {
                     // The MRZ lines joined by '\r', as the codeline is
-                    return Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_TEXT, Encoding.ASCII.GetBytes(string.Join("\r", Lines(Encoding.ASCII.GetString(file)))));
+                    return Reader.Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_TEXT, Encoding.ASCII.GetBytes(string.Join("\r", Lines(Encoding.ASCII.GetString(file)))));
                 }
                 if (aItem == RFItem.EF_DG1)
                 {
-                    return Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_STRUCT, LicenceFields(file));
+                    return Reader.Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_STRUCT, LicenceFields(file));
                 }
                 DataFormat format = aItem == RFItem.DG2 || aItem == RFItem.EF_DG6 ? DataFormat.DF_IMAGE : DataFormat.DF_BINARY;
-                return Send(aDataCallback, aParam, aSequenceNum, format, file);
+                return Reader.Send(aDataCallback, aParam, aSequenceNum, format, file);
             });
         }
 
@@ -142,7 +142,7 @@ namespace TORRADOR.Readers.Modules
             {
                 byte[] file;
                 ErrorCode result = ReadFile(aItem, aErrorCallback, out file);
-                return result != ErrorCode.SUCCESS ? result : Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_BINARY, file);
+                return result != ErrorCode.SUCCESS ? result : Reader.Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_BINARY, file);
             });
         }
 
@@ -269,27 +269,8 @@ namespace TORRADOR.Readers.Modules
                 {
                     return Fail(aErrorCallback, ErrorCode.E_NO_DOCUMENT, "No chip has been opened");
                 }
-                return Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_STATUS, BitConverter.GetBytes(aStatus(chip)));
+                return Reader.Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_STATUS, BitConverter.GetBytes(aStatus(chip)));
             });
-        }
-
-        /// <summary>Hands aData to the callback in unmanaged memory, freed when the callback returns.</summary>
-        private static ErrorCode Send(DataDelegate aDataCallback, IntPtr aParam, int aSequenceNum, DataFormat aFormat, byte[] aData)
-        {
-            IntPtr data = Marshal.AllocHGlobal(Math.Max(aData.Length, 1));
-            try
-            {
-                Marshal.Copy(aData, 0, data, aData.Length);
-                if (aDataCallback != null)
-                {
-                    aDataCallback(aParam, aSequenceNum, aFormat, aData.Length, data);
-                }
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(data);
-            }
-            return ErrorCode.SUCCESS;
         }
 
         /// <summary>EF_DG1's key=value lines (field names of EDLDataGroup1Data) as that structure's bytes.</summary>

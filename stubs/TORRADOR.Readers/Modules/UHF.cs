@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using TORRADOR.Readers.FullPage;
 using TORRADOR.Readers.FullPage.LowLevel;
 using DataDelegate = TORRADOR.Readers.FullPage.LowLevel.DataDelegate;
@@ -153,33 +152,16 @@ namespace TORRADOR.Readers.Modules
                 catch (Exception ex)
                 {
                     ErrorCode code = ex is ArgumentException ? ErrorCode.E_INVALID_PARAMETER : ErrorCode.Read;
-                    StandIn.Log("UHF." + aName + " failed: " + ex.Message);
-                    (aErrorCallback ?? new ErrorDelegate(Reader.ReportError))(code, "UHF." + aName + ": " + ex.Message);
+                    Reader.ReportError(aErrorCallback, code, "UHF." + aName + ": " + ex.Message);
                     return;
                 }
-                IntPtr buffer = Marshal.AllocHGlobal(Math.Max(data.Length, 1));
-                try
-                {
-                    Marshal.Copy(data, 0, buffer, data.Length);
-                    aDataCallback(aParam, aSequenceNum, DataFormat.DF_BINARY, data.Length, buffer);
-                }
-                finally
-                {
-                    Marshal.FreeHGlobal(buffer);
-                }
+                Reader.Send(aDataCallback, aParam, aSequenceNum, DataFormat.DF_BINARY, data);
                 if (aEventCallback != null)
                 {
                     aEventCallback(aParam, EventCode.eOnUHFComplete);
                 }
             };
-            if (aBlocking)
-            {
-                command();
-            }
-            else
-            {
-                prQueue.Post(command);
-            }
+            prQueue.Run(aBlocking, command);
             return ErrorCode.SUCCESS;
         }
 
