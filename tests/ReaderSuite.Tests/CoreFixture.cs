@@ -206,20 +206,23 @@ namespace ReaderSuite.Tests
         }
 
         /// <summary>
-        /// Shows a scheme of one panel group holding the test panels, of which aPanels are its
-        /// panels (ShowScheme activates them with the features' default params and commits);
-        /// the scheme is added when missing. Returns its panel manager. Hide it with HideScheme.
+        /// Shows a scheme of aGroups panel groups (tabs when more than one), each holding the test
+        /// panels, of which aPanels are its panels (ShowScheme activates them with the features'
+        /// default params and commits); the scheme is added when missing. Returns its first
+        /// group's panel manager. Hide it with HideScheme.
         /// </summary>
-        public FloatingPanelManager ShowCoreScheme(params CorePanels[] aPanels)
+        public FloatingPanelManager ShowCoreScheme(int aGroups, params CorePanels[] aPanels)
         {
-            string name = "CoreTest" + string.Concat(aPanels);
+            string name = "CoreTest" + string.Concat(aPanels) + (aGroups > 1 ? aGroups.ToString() : "");
             return Ui(() =>
             {
                 SchemeManager schemes = CoreManager.Instance.SchemeManager;
                 if (!schemes.HasScheme(name))
                 {
                     List<EnumContainer> ids = aPanels.Select(p => Ids.Of(p)).ToList();
-                    schemes.AddScheme(new Scheme(name, "", new List<PanelDetails> { new PanelDetails(name, ids, ids.Select(p => new Point(10 + 320 * p.IntegerValue, 10)).ToList(), new List<Size>()) },
+                    List<PanelDetails> groups = Enumerable.Range(0, aGroups).Select(g => new PanelDetails(g == 0 ? name : name + "-" + g, ids,
+                        ids.Select(p => new Point(10 + 320 * p.IntegerValue, 10)).ToList(), new List<Size>())).ToList();
+                    schemes.AddScheme(new Scheme(name, "", groups,
                         Keys.None, new List<EnumContainer> { Ids.Of(CoreFeatureParams.VisImage) }, new List<string>(), true));
                 }
                 Assert.True(schemes.ShowScheme(name));

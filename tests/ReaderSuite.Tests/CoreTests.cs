@@ -56,9 +56,9 @@ namespace ReaderSuite.Tests
                 && Recorded<ReaderState>(TaskType.ReaderStatus).Contains(ReaderState.ReadingData)), "no read");
         }
 
-        private ReadPanel ShowReadPanel()
+        private ReadPanel ShowReadPanel(int aGroups = 1)
         {
-            FloatingPanelManager panels = prCore.ShowCoreScheme(CorePanels.ReadPanel);
+            FloatingPanelManager panels = prCore.ShowCoreScheme(aGroups, CorePanels.ReadPanel);
             ReadPanel panel = prCore.Ui(() => (ReadPanel)panels.GetPanel(Ids.Of(CorePanels.ReadPanel)));
             Assert.True(prCore.WaitFor(() => panel.Visible), "panel not shown");
             return panel;
@@ -89,7 +89,7 @@ namespace ReaderSuite.Tests
         [Fact]
         public void PanelFeaturesReachTheReaderOnCommitAndTheLastDeactivationTakesTheirBitsOff()
         {
-            FloatingPanelManager panels = prCore.ShowCoreScheme();
+            FloatingPanelManager panels = prCore.ShowCoreScheme(1);
             List<int> committed = new List<int>();
             FloatingWindow window = prCore.Ui(() => new FloatingWindow(99, "Window", Capability.None));
             try
@@ -166,7 +166,8 @@ namespace ReaderSuite.Tests
         {
             string dir = Path.Combine(prCore.ReaderDir, "saved");
             byte[] photo = Jpeg2000(7, 9);
-            ShowReadPanel();
+            // Two panel groups, as in the example's Tabs scheme: SaveAll still counts one a document.
+            ShowReadPanel(2);
             try
             {
                 prCore.PlaceDocument(Mrz, new Dictionary<string, byte[]> { { "DG1", Encoding.ASCII.GetBytes(Mrz) }, { "DG2", photo } });

@@ -576,12 +576,10 @@ namespace ReaderExpoCore.Source.Reader
                 foreach (KeyValuePair<string, FloatingPanelManager> entry in CoreManager.Instance.PanelManager)
                 {
                     entry.Value.OnStartOfDocumentData();
-                    // The index is incremented once per panel, not once per document. With two
-                    // panels, one document advances the index by 2.
-                    if ((SaveImages)coreManager.GetConfig(ConfigSetting.SaveImages) == SaveImages.SaveAll)
-                    {
-                        coreManager.SetConfig(ConfigSetting.LastSaveImagesIndex, (int)coreManager.GetConfig(ConfigSetting.LastSaveImagesIndex) + 1);
-                    }
+                }
+                if ((SaveImages)coreManager.GetConfig(ConfigSetting.SaveImages) == SaveImages.SaveAll)
+                {
+                    coreManager.SetConfig(ConfigSetting.LastSaveImagesIndex, (int)coreManager.GetConfig(ConfigSetting.LastSaveImagesIndex) + 1);
                 }
             }
             else if (aEventType == EventCode.eOnEndOfDocumentData)
