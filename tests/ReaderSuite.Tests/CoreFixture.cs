@@ -100,7 +100,8 @@ namespace ReaderSuite.Tests
             prThread.SetApartmentState(ApartmentState.STA);
             prThread.IsBackground = true;
             prThread.Start();
-            bool ready = prInitialised.WaitOne(TimeSpan.FromSeconds(30)) && WaitFor(() => Events.Any(e => e.Task == TaskType.ReaderStatus && (ReaderState)e.Data == ReaderState.Asleep));
+            // The first Mono window of a new machine can take minutes (font caches are built).
+            bool ready = prInitialised.WaitOne(TimeSpan.FromMinutes(5)) && WaitFor(() => Events.Any(e => e.Task == TaskType.ReaderStatus && (ReaderState)e.Data == ReaderState.Asleep));
             StartEvents = Events;
             Environment.SetEnvironmentVariable("TORRADOR_READER_DIR", previousDir);
             if (!ready || prInitError != null)

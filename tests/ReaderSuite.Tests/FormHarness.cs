@@ -27,7 +27,8 @@ namespace ReaderSuite.Tests
             prThread.SetApartmentState(ApartmentState.STA);
             prThread.IsBackground = true;
             prThread.Start();
-            if (!prReady.WaitOne(TimeSpan.FromSeconds(30)))
+            // The first Mono window of a new machine can take minutes (font caches are built).
+            if (!prReady.WaitOne(TimeSpan.FromMinutes(5)))
             {
                 throw new TimeoutException("The form did not open");
             }
