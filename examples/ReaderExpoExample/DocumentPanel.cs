@@ -1,6 +1,7 @@
 // The example front end's feature and panel: the enums whose attributes name them (the core builds
 // them with FeatureManager.BuildFeatures and FloatingPanelManager.BuildPanels), a feature that asks
-// the reader for the codeline, the visible image and the chip data, and a panel that shows them.
+// the reader for the codeline, the visible image and the chip data, and a panel that shows the
+// codeline and the visible image (the chip data are written only by image saving, as SCDG* files).
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
