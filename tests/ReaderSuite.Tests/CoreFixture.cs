@@ -152,16 +152,7 @@ namespace ReaderSuite.Tests
         /// <summary>Waits until aCondition (run on the UI thread) holds.</summary>
         public bool WaitFor(Func<bool> aCondition, int aSeconds = 20)
         {
-            DateTime end = DateTime.Now.AddSeconds(aSeconds);
-            while (DateTime.Now < end)
-            {
-                if (Ui(aCondition))
-                {
-                    return true;
-                }
-                Thread.Sleep(50);
-            }
-            return false;
+            return Polling.Until(() => Ui(aCondition), aSeconds);
         }
 
         /// <summary>Places a document on the window: a small vis.bmp and, when given, codeline.txt.</summary>

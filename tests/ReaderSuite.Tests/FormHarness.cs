@@ -7,6 +7,25 @@ using System.Windows.Forms;
 
 namespace ReaderSuite.Tests
 {
+    /// <summary>The wait loop of the fixtures' WaitFor.</summary>
+    public static class Polling
+    {
+        /// <summary>Asks aCheck every 50 ms until it holds (true) or aSeconds have passed (false).</summary>
+        public static bool Until(Func<bool> aCheck, int aSeconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(aSeconds);
+            while (DateTime.Now < end)
+            {
+                if (aCheck())
+                {
+                    return true;
+                }
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+    }
+
     /// <summary>
     /// Runs a form on its own STA thread with a message loop, as Main does, and lets a test act on
     /// it there: click its buttons, read its private controls, and answer its message boxes.
@@ -65,16 +84,7 @@ namespace ReaderSuite.Tests
         /// <summary>Waits until aCondition (run on the form's thread) holds.</summary>
         public bool WaitFor(Func<bool> aCondition, int aSeconds = 20)
         {
-            DateTime end = DateTime.Now.AddSeconds(aSeconds);
-            while (DateTime.Now < end)
-            {
-                if (Ui(aCondition))
-                {
-                    return true;
-                }
-                Thread.Sleep(50);
-            }
-            return false;
+            return Polling.Until(() => Ui(aCondition), aSeconds);
         }
 
         /// <summary>
@@ -83,31 +93,27 @@ namespace ReaderSuite.Tests
         /// </summary>
         public string TakeMessageBox(int aSeconds = 10)
         {
-            DateTime end = DateTime.Now.AddSeconds(aSeconds);
-            while (DateTime.Now < end)
+            string text = null;
+            bool taken = Polling.Until(() => (text = Ui(() =>
             {
-                string text = Ui(() =>
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                if (box == null)
                 {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
-                    if (box == null)
-                    {
-                        return null;
-                    }
-                    FieldInfo message = box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                    string result = box.Text + ": " + (message == null ? "" : message.GetValue(box));
-                    box.Close();
-                    return result;
-                });
-                if (text != null)
-                {
-                    // Wait until the box's modal loop has returned, so the form's own code after
-                    // MessageBox.Show has run before the test goes on.
-                    WaitFor(() => new StackTrace().GetFrames().Count(f => f.GetMethod().Name == "RunLoop") < 2);
-                    return text;
+                    return null;
                 }
-                Thread.Sleep(50);
+                FieldInfo message = box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                string result = box.Text + ": " + (message == null ? "" : message.GetValue(box));
+                box.Close();
+                return result;
+            })) != null, aSeconds);
+            if (!taken)
+            {
+                return "";
             }
-            return "";
+            // Wait until the box's modal loop has returned, so the form's own code after
+            // MessageBox.Show has run before the test goes on.
+            WaitFor(() => new StackTrace().GetFrames().Count(f => f.GetMethod().Name == "RunLoop") < 2);
+            return text;
         }
 
         public void Dispose()
