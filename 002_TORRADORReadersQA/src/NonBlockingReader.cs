@@ -209,7 +209,7 @@ namespace TORRADOR.Readers.QA
         /// <remarks>
         /// \nonblocking
         /// </remarks>
-        private ErrorCode NBM_ChangeCallbacks(
+        public static ErrorCode NBM_ChangeCallbacks(
             TORRADOR.Readers.QA.FullPage.DataDelegate aDataCallback,
             TORRADOR.Readers.QA.FullPage.EventDelegate aEventCallback,
             ErrorDelegate aErrorCallback,

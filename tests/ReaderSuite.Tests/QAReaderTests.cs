@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using TORRADOR.Readers.QA;
@@ -32,6 +33,11 @@ namespace ReaderSuite.Tests
             {
                 return NonBlockingReader.Initialise(aTypesFile,
                     (t, d) => Add(Tuple.Create(t, d)), e => Add(e), (c, m) => Add(c), p => { Add(p); return true; });
+            }
+
+            public ErrorCode ChangeCallbacks()
+            {
+                return NonBlockingReader.NBM_ChangeCallbacks((t, d) => Add(Tuple.Create(t, d)), e => Add(e), (c, m) => Add(c), p => { Add(p); return true; });
             }
 
             private void Add(object aItem)
@@ -126,6 +132,13 @@ namespace ReaderSuite.Tests
                 Assert.Equal(new object[] { 2 }, received.Data(DataType.TRAVEL_DOC_TYPE_COUNT));
                 Assert.Equal(new[] { "7 My passport", "9 Card \"B\"" },
                     received.Data(DataType.TRAVEL_DOC_TYPE).Cast<TravelDocType>().Select(t => t.puID + " " + t.puDocName));
+
+                // Callbacks changed at run time: the next list goes to the new ones only.
+                Received changed = new Received();
+                Assert.Equal(ErrorCode.NO_ERROR_OCCURRED, changed.ChangeCallbacks());
+                NonBlockingReader.NBM_RequestTravelDocList();
+                Assert.True(changed.WaitFor(EventType.DOC_TYPES_LIST_END));
+                Assert.Single(received.Events(), EventType.DOC_TYPES_LIST_END);
             });
         }
 
@@ -285,6 +298,17 @@ namespace ReaderSuite.Tests
             Bitmap none;
             Assert.Equal(ErrorCode.NO_ERROR_OCCURRED, Reader.ImageConvertFomat(QAImageFormat.IF_NO_IMAGE, garbage, out none));
             Assert.Null(none);
+
+            // Image data of a pixel format the marshaller does not copy (32-bit ARGB) gives no
+            // bitmap rather than a blank one.
+            using (Bitmap argb = new Bitmap(4, 4, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            using (MemoryStream png = new MemoryStream())
+            {
+                argb.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                MethodInfo toBitmap = typeof(Reader).Assembly.GetType("TORRADOR.Readers.QA.Interop.Marshaller")
+                    .GetMethod("PtrToBitmap", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(byte[]), typeof(int) }, null);
+                Assert.Null(toBitmap.Invoke(null, new object[] { png.ToArray(), (int)png.Length }));
+            }
         }
     }
 }

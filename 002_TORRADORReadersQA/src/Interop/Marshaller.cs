@@ -160,7 +160,7 @@ namespace TORRADOR.Readers.QA.Interop
 
       try
       {
-        // A null array throws here, and the empty catch turns that into a null result.
+        // A null array throws here, and the catch below turns that into a null result.
         if (aManagedData.Length > 0)
         {
           byteArrayInputStream = new MemoryStream();
@@ -213,7 +213,12 @@ namespace TORRADOR.Readers.QA.Interop
       }
       catch (Exception)
       {
-        //do nothing
+        // The blank or partly copied bitmap is not the decoded image, so null is returned.
+        if (retBitmap != null)
+        {
+          retBitmap.Dispose();
+          retBitmap = null;
+        }
       }
       finally
       {
