@@ -98,6 +98,10 @@ namespace LowLevelExample.NET
         /// The RF PASSPORT_APPLICATION that is currently selected
         /// </summary>
         private RF.PASSPORT_APPLICATION puCurrentApp;
+        /// <summary>
+        /// Its name in unmanaged memory, handed to the chip as aParam; freed when replaced
+        /// </summary>
+        private IntPtr puCurrentAppParam = IntPtr.Zero;
         private System.Windows.Forms.TabPage tabPageRFData;
         private System.Windows.Forms.PictureBox RFPhotoImage;
 
@@ -1092,8 +1096,10 @@ namespace LowLevelExample.NET
                         // label text was changed. The application name is passed as an ANSI string
                         // in unmanaged memory and comes back as aParam in EventCallback, which
                         // branches on it. Straight after ReadDocument_Click it is NOT_SELECTED
-                        // here.
-                        RF.OpenEx(false, codeline, puSettings.puRFIDSettings.puRFProcessSettings.puAntennaMode, puSettings.puRFIDSettings.puRFProcessSettings.puMaxAPDUAttempts, puSettings.puRFIDSettings.puRFProcessSettings.puDefaultChipBaudRate, true, theEventCallback, Marshal.StringToHGlobalAnsi(puCurrentApp.ToString()), null, 0, puCurrentApp);
+                        // here. The previous document's name is freed first.
+                        Marshal.FreeHGlobal(puCurrentAppParam);
+                        puCurrentAppParam = Marshal.StringToHGlobalAnsi(puCurrentApp.ToString());
+                        RF.OpenEx(false, codeline, puSettings.puRFIDSettings.puRFProcessSettings.puAntennaMode, puSettings.puRFIDSettings.puRFProcessSettings.puMaxAPDUAttempts, puSettings.puRFIDSettings.puRFProcessSettings.puDefaultChipBaudRate, true, theEventCallback, puCurrentAppParam, null, 0, puCurrentApp);
                     }
                 }
                 else
@@ -1147,9 +1153,12 @@ namespace LowLevelExample.NET
                     // puCurrentApp is set before the call because its name is what
                     // SelectApplication hands back through aParam, sending the next EVENT_BAC_DONE
                     // into the EPASSPORT branch of EventCallback. ReadDocument_Click resets it to
-                    // NOT_SELECTED for the next document.
+                    // NOT_SELECTED for the next document. The name OpenEx was given is freed, since
+                    // the failed open sends no more events.
                     puCurrentApp = RF.PASSPORT_APPLICATION.EPASSPORT;
-                    RF.SelectApplication(false, theEventCallback, Marshal.StringToHGlobalAnsi(puCurrentApp.ToString()), null, 0, puCurrentApp);
+                    Marshal.FreeHGlobal(puCurrentAppParam);
+                    puCurrentAppParam = Marshal.StringToHGlobalAnsi(puCurrentApp.ToString());
+                    RF.SelectApplication(false, theEventCallback, puCurrentAppParam, null, 0, puCurrentApp);
                 }
             }
         }
@@ -1335,16 +1344,15 @@ namespace LowLevelExample.NET
                                 // convert to image
                                 try
                                 {
-                                    // try convert as-is
-                                    using (Stream istream = new MemoryStream())
-                                    {
-                                        istream.Write(managedBuffer, 0, managedBuffer.Length);
-                                        istream.Seek(0, SeekOrigin.Begin);
-                                        // Image.FromStream throws when the bytes are not in a
-                                        // format GDI+ reads (Mono's Bitmap(Stream) does not), which
-                                        // sends control to the JPEG 2000 conversion below.
-                                        aImage = Image.FromStream(istream);
-                                    }
+                                    // try convert as-is; the stream is not disposed, since GDI+
+                                    // reads the image from it for as long as the image lives
+                                    Stream istream = new MemoryStream();
+                                    istream.Write(managedBuffer, 0, managedBuffer.Length);
+                                    istream.Seek(0, SeekOrigin.Begin);
+                                    // Image.FromStream throws when the bytes are not in a
+                                    // format GDI+ reads (Mono's Bitmap(Stream) does not), which
+                                    // sends control to the JPEG 2000 conversion below.
+                                    aImage = Image.FromStream(istream);
                                 }
                                 catch (Exception )
                                 {
@@ -1357,12 +1365,11 @@ namespace LowLevelExample.NET
                                     {      
                                         try
                                         {
-                                            using (Stream istream = new MemoryStream())
-                                            {
-                                                istream.Write(jpgStream, 0, jpgStream.Length);
-                                                istream.Seek(0, SeekOrigin.Begin);
-                                                aImage = new Bitmap(istream);
-                                            }
+                                            // Left open for the bitmap's lifetime, as above.
+                                            Stream istream = new MemoryStream();
+                                            istream.Write(jpgStream, 0, jpgStream.Length);
+                                            istream.Seek(0, SeekOrigin.Begin);
+                                            aImage = new Bitmap(istream);
                                         }
                                         catch (Exception aException)
                                         {
