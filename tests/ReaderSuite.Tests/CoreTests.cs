@@ -92,12 +92,18 @@ namespace ReaderSuite.Tests
             FloatingPanelManager panels = prCore.ShowCoreScheme(1);
             List<int> committed = new List<int>();
             FloatingWindow window = prCore.Ui(() => new FloatingWindow(99, "Window", Capability.None));
+            FloatingWindow removed = prCore.Ui(() => new FloatingWindow(98, "Removed", Capability.None));
             try
             {
                 prCore.Ui(() =>
                 {
                     CoreManager.Instance.FloatingWindowManager["CoreTest"].AddFloatingWindow(window);
                     CoreManager.Instance.FloatingWindowManager["CoreTest"].ActivateFloatingWindow(99);
+                    // An active window that is removed leaves the panel.
+                    CoreManager.Instance.FloatingWindowManager["CoreTest"].AddFloatingWindow(removed);
+                    CoreManager.Instance.FloatingWindowManager["CoreTest"].ActivateFloatingWindow(98);
+                    CoreManager.Instance.FloatingWindowManager["CoreTest"].RemoveFloatingWindow(98);
+                    Assert.Null(removed.Parent);
                 });
                 prCore.Ui(() =>
                 {
@@ -128,6 +134,9 @@ namespace ReaderSuite.Tests
             EnumContainer param = Ids.Of(CoreFeatureParams.IRImage);
             param.GetEnumValue();
             Assert.Equal("IRImage", param.EnumTypeString);
+            EnumContainer unknown = new EnumContainer("No.Such.Enum", "IRImage", 1);
+            unknown.GetEnumValue();
+            Assert.Equal("No.Such.Enum", unknown.EnumTypeString);
         }
 
         [Fact]

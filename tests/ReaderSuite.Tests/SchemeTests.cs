@@ -14,6 +14,7 @@ using ReaderExpoCore.Source.Feature;
 using ReaderExpoCore.Source.FloatingDialogue;
 using ReaderExpoCore.Source.FloatingPanel;
 using ReaderExpoCore.Source.FloatingWindow;
+using ReaderExpoCore.Source.Hotkey;
 using ReaderExpoCore.Source.Scheme;
 using ReaderExpoCore.Source.Utils;
 using TORRADOR.Readers.FullPage;
@@ -116,6 +117,12 @@ namespace ReaderSuite.Tests
             prCore.ClearRecords();
             Assert.Equal(new[] { "Tpl1", "Tpl2" }, Load(true));
             Assert.Contains(prCore.Errors, e => e.MessageLevel == MessageLevel.MinorError && e.ErrorMessage == "Failed to revert to default schemes.");
+
+            // A 1.1 template without a user file: the template is upgraded into the user file.
+            WriteFile(Default, 1, SchemeXml("Old", Panel11, "<puFeatureParams />", "F2"));
+            File.Delete(User);
+            Assert.Equal(new[] { "Old", "CR5400" }, Load(false));
+            Assert.Contains("<Minor>1</Minor>", File.ReadAllText(Default));
         }
 
         [Fact]
@@ -139,11 +146,13 @@ namespace ReaderSuite.Tests
             });
             Assert.Contains("<Minor>3</Minor>", File.ReadAllText(User));
 
-            // 1.1 with a CR5400 scheme: it is replaced by the packaged one.
-            WriteFile(User, 1, SchemeXml("CR5400", Panel11, "<puFeatureParams />", "F9", "old"));
-            Assert.Equal(new[] { "CR5400" }, Load(false));
+            // 1.1 with a CR5400 scheme: it is replaced by the packaged one; a name with XML's
+            // special characters names its panel group as it is.
+            WriteFile(User, 1, SchemeXml("CR5400", Panel11, "<puFeatureParams />", "F9", "old"), SchemeXml("A &amp; &lt;B&gt;", Panel11, "<puFeatureParams />"));
+            Assert.Equal(new[] { "CR5400", "A & <B>" }, Load(false));
             prCore.Ui(() =>
             {
+                Assert.Equal("A & <B>", Sm.GetScheme("A & <B>").PanelDetails.Single().PanelName);
                 Assert.Equal("CR5400", Sm.GetScheme("CR5400").Description);
                 Assert.Empty(Sm.GetScheme("CR5400").PanelDetails.Single().PanelIDs);
             });
@@ -180,6 +189,7 @@ namespace ReaderSuite.Tests
                 Assert.Equal(new[] { "PluginB" }, (List<string>)typeof(Reader).GetField("prEnabledPlugins", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 
                 CoreManager.Instance.KeyDownEventHandler(prCore.Form, new KeyEventArgs(Keys.F7 | Keys.Control));
+                Assert.Single(new HashSet<Key> { new Key('a', KeyModifier.Ctrl), new Key('a', KeyModifier.Ctrl) });
                 Assert.Equal("Single", Sm.ActiveSchemeName);
                 Assert.Empty(prCore.Panel.Controls.OfType<TabControl>());
                 Assert.Equal(new[] { "Single" }, CoreManager.Instance.PanelManager.Keys);
@@ -260,6 +270,14 @@ namespace ReaderSuite.Tests
                 Sm.RemoveScheme("Edit");
                 Assert.False(Sm.HasScheme("Edit"));
                 Assert.False(CoreManager.Instance.HotkeyManager.IsHotkeyAssigned(key));
+
+                // A resizable panel whose scheme stored no size gets one when saved.
+                EnumContainer sizedId = Ids.Of(SchemePanels.Sized);
+                Sm.AddScheme(NewScheme("Sized", "", Keys.None, new PanelDetails("Sized", new List<EnumContainer> { sizedId }, new List<Point> { new Point(5, 5) }, new List<Size>())));
+                Assert.True(Sm.ShowScheme("Sized"));
+                CoreManager.Instance.PanelManager["Sized"].AddPanel(new SizedPanel());
+                Sm.SaveSchemes();
+                Assert.Single(Sm.GetScheme("Sized").PanelDetails[0].PanelSizes);
             });
         }
 
@@ -311,5 +329,16 @@ namespace ReaderSuite.Tests
     public class NoteDialogue : FloatingDialogue
     {
         public NoteDialogue() : base(new DialogueIDContainer(typeof(SchemeDialogues), SchemeDialogues.Note), "Note", Capability.None) { }
+    }
+
+    // ---- and a test-made resizable panel, its window ID apart from the CorePanels' ones
+    public enum SchemePanels
+    {
+        [LocalisedStringRef("Sized")] Sized = 10
+    }
+
+    public class SizedPanel : FloatingPanel
+    {
+        public SizedPanel() : base(Ids.Of(SchemePanels.Sized), "Sized", Capability.Resizable, new EnumContainer[0]) { }
     }
 }

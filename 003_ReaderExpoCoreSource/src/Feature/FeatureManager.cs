@@ -97,10 +97,11 @@ namespace ReaderExpoCore.Source.Feature {
                 ErrorManager.Instance.FireError(MessageLevel.Warning, string.Format("Could not deactivate feature {0}.", aFeatureID), null);
             } else {
                 // Remove the handler.
+                int lCountBefore = feature.CountDataEventCallbacks();
                 feature.DataEvent = (DataEventCallback)Delegate.Remove(feature.DataEvent, aHandlerToRemove);
 
-                // Change the reader state if this was the last handler on this feature event.
-                if (feature.CountDataEventCallbacks() == 0)
+                // Change the reader state if this removed the last handler on this feature event.
+                if (lCountBefore > 0 && feature.CountDataEventCallbacks() == 0)
                     CoreManager.Instance.ReaderManager.EnqueueSettingsChangeRequest(feature.Deactivate);
             }
         }

@@ -22,7 +22,7 @@ namespace ReaderExpoCore.Source.FloatingDialogue
         /// Constructor
         /// </summary>
         public FloatingDialogue(DialogueIDContainer aDialogueID, string aCaption, Capability aCapabilities)
-            : base(aDialogueID, aCaption, Capability.None)
+            : base(aDialogueID, aCaption, aCapabilities)
         {
             InitializeComponent();
         }

@@ -169,6 +169,11 @@ namespace ReaderExpoCore.Source.FloatingPanel
         /// <param name="UniqueID">the panel to remove</param>
         public void RemovePanel(EnumContainer UniqueID)
         {
+            // An active panel is deactivated first, so its feature subscriptions are dropped.
+            if (this.prActivePanels.Contains(UniqueID))
+            {
+                DeactivatePanel(UniqueID);
+            }
             if (this.prPanelIDs.Contains(UniqueID))
             {
                 this.prPanelIDs.Remove(UniqueID);
@@ -198,8 +203,8 @@ namespace ReaderExpoCore.Source.FloatingPanel
         {
             Boolean success = true;
 
-            // Ask the window manager if the panel exists
-            if (!success || this.prWindowMgr.HasFloatingWindow(aUniqueID) == false || this.prWindowMgr.GetFloatingWindow(aUniqueID) is FloatingPanel == false)
+            // Ask the window manager if the panel exists; an already active panel is left as it is
+            if (!success || this.prWindowMgr.HasFloatingWindow(aUniqueID) == false || this.prWindowMgr.GetFloatingWindow(aUniqueID) is FloatingPanel == false || this.prActivePanels.Contains(aUniqueID))
             {
                 success = false;
             }

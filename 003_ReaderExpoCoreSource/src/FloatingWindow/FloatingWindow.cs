@@ -289,7 +289,12 @@ namespace ReaderExpoCore.Source.FloatingWindow
                 prBufferedGraphicsMgr = BufferedGraphicsManager.Current;
                 // Sized to the current DisplayRectangle, which is why every size change must
                 // rebuild it.
-                prBufferedGraphics = prBufferedGraphicsMgr.Allocate(CreateGraphics(), DisplayRectangle);
+                // The buffer is rendered onto the paint event's Graphics, so the one it was made
+                // compatible with is disposed at once.
+                using (Graphics lTargetGraphics = CreateGraphics())
+                {
+                    prBufferedGraphics = prBufferedGraphicsMgr.Allocate(lTargetGraphics, DisplayRectangle);
+                }
                 prBufferedGraphics.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
                 DrawWindow(prBufferedGraphics.Graphics, lWidthReset, lHeightReset);
             }
@@ -415,9 +420,12 @@ namespace ReaderExpoCore.Source.FloatingWindow
         {
             //Just in case one of the mouse up/down events don't fire.
             Cursor = Cursors.Default;
-            // Any resize in progress ends here as well as on mouse up.
+            // Any resize in progress ends here as well as on mouse up, restoring the content area.
             prResizeAvailable = false;
-            prResizeActive = false;
+            if (prResizeActive)
+            {
+                EndResizeDrag();
+            }
         }
 
         //------------------------------------Drag header subhandlers.----------------------------------
@@ -691,9 +699,9 @@ namespace ReaderExpoCore.Source.FloatingWindow
                         int heightDiff = (pt.Y - relativePoint.Y);
                         if (heightDiff != 0)
                         {
-                            // Height drives width here. Below the limit the window snaps to
-                            // MinWidth and its matching height.
-                            if ((curHeight + heightDiff) < MinWidth)
+                            // Height drives width here. Below the height that MinWidth gives, the
+                            // window snaps to MinWidth and that height.
+                            if ((curHeight + heightDiff) < CalculateHeightFromWidth(MinWidth))
                             {
                                 curWidth = MinWidth;
                                 curHeight = CalculateHeightFromWidth(curWidth);
@@ -914,6 +922,17 @@ namespace ReaderExpoCore.Source.FloatingWindow
                 components.Dispose();
             }
             base.Dispose(disposing);
+            if (disposing)
+            {
+                // The back buffer and the caption fonts hold GDI resources of their own; they go
+                // last, once the window can no longer draw.
+                if (prBufferedGraphics != null)
+                {
+                    prBufferedGraphics.Dispose();
+                }
+                prCaptionFont.Dispose();
+                prSubCaptionFont.Dispose();
+            }
         }
 
         #region Component Designer generated code

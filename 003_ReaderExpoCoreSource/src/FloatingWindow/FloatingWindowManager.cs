@@ -64,8 +64,8 @@ namespace ReaderExpoCore.Source.FloatingWindow
         /// <param name="aControl">the float window to add.</param>
         public void AddFloatingWindow(FloatingWindow aControl)
         {
-            // Make sure we are not already here
-            this.prActiveWindows.Remove(aControl.UniqueID);
+            // Make sure we are not already here; an active window of this ID leaves the container
+            this.DeactivateFloatingWindow(aControl.UniqueID);
 
             this.prWindows.Remove(aControl.UniqueID);
 
@@ -83,8 +83,8 @@ namespace ReaderExpoCore.Source.FloatingWindow
         /// <param name="aZOrderPriority">the Z Priority of the window</param>
         public void AddFloatingWindow(FloatingWindow aWindow, ZOrderPriority aZOrderPriority)
         {
-            // Make sure we are not already here
-            this.prActiveWindows.Remove(aWindow.UniqueID);
+            // Make sure we are not already here; an active window of this ID leaves the container
+            this.DeactivateFloatingWindow(aWindow.UniqueID);
 
             this.prWindows.Remove(aWindow.UniqueID);
 
@@ -100,7 +100,9 @@ namespace ReaderExpoCore.Source.FloatingWindow
         /// <param name="aUniqueID">The window to remove.</param>
         public void RemoveFloatingWindow(Int32 aUniqueID)
         {
-            // Removing an unknown ID does nothing, because each Remove ignores a missing key.
+            // Removing an unknown ID does nothing, because each Remove ignores a missing key. An
+            // active window is deactivated first, so it leaves the container panel.
+            this.DeactivateFloatingWindow(aUniqueID);
             this.prActiveWindows.Remove(aUniqueID);
             this.prWindows.Remove(aUniqueID);
             this.prZOrderPriority.Remove(aUniqueID);

@@ -77,7 +77,7 @@ namespace ReaderExpoCore.Source.Hotkey
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return KeyValue.GetHashCode() ^ KeyModifiers.GetHashCode();
         }
     }
 }

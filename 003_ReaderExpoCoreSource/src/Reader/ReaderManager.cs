@@ -126,8 +126,9 @@ namespace ReaderExpoCore.Source.Reader
             {
                 SendReaderStatus(ReaderState.Initialising);
 
-                // Registered on every initialisation and never removed in the code shown, so
-                // calling Initialise again adds a second handler.
+                // Registered on every initialisation and removed by Deinitialise; removing it first
+                // keeps a second Initialise from adding a second handler.
+                SystemEvents.PowerModeChanged -= OnPowerModeChanged;
                 SystemEvents.PowerModeChanged += OnPowerModeChanged;
 
                 // Puts the reader into the asleep state before Initialise, so reading does not
@@ -163,6 +164,7 @@ namespace ReaderExpoCore.Source.Reader
             {
                 FullPageReader.Shutdown();
                 ErrorManager.Instance.ErrorEvent -= ErrorEventHandler;
+                SystemEvents.PowerModeChanged -= OnPowerModeChanged;
                 prIsDestructing = true;
             }
         }
@@ -495,9 +497,10 @@ namespace ReaderExpoCore.Source.Reader
             else if (aEventType == EventCode.eReaderStateChange)
             {
                 FullPageReaderState readerState = FullPageReader.GetState();
-                // prLastReaderState is still Shutdown here because the switch below updates it
-                // afterwards. That order is what makes this a first-transition check.
-                if (prLastReaderState == ReaderState.Shutdown)
+                // prLastReaderState is still Initialising (sent by DoInitialise) or Shutdown here
+                // because the switch below updates it afterwards. That order is what makes this a
+                // first-transition check.
+                if (prLastReaderState == ReaderState.Shutdown || prLastReaderState == ReaderState.Initialising)
                 {
                     if((readerState == FullPageReaderState.eRsAsleep)    ||
                        (readerState == FullPageReaderState.eRsDisabled)  ||
@@ -1324,13 +1327,15 @@ namespace ReaderExpoCore.Source.Reader
                         default:
                             FullPageReader.SetState(FullPageReaderState.eRsSuspended, true);
 
-                            // Poll to ensure that the Reader has been suspended
+                            // Poll to ensure that the Reader has been suspended, for at most 5 s
+                            // (500 polls), since a reader that cannot change state never would
+                            int lPolls = 0;
                             do
                             {
                                 Thread.Sleep(10);
                                 state = FullPageReader.GetState();
                             }
-                            while (state == prPreviousState);
+                            while (state == prPreviousState && ++lPolls < 500);
                             break;
                     }
 

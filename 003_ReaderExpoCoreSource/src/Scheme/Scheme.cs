@@ -374,17 +374,18 @@ namespace ReaderExpoCore.Source.Scheme
               panelheight = panel.Height;
             }
 
-          	// Calculate row height based on panel heights defined through min width and calculated height
-            if (panelheight >= maxheight) {
-              maxheight = panelheight;
-            }
-            
           	// If the new panel would be larger than the current width, then go down one row and to the left
             if(posx > padding && posx + panelwidth + padding > aMaxPlacementWidth)
             {
                 posx = padding;
                 posy += maxheight + padding;    
                 maxheight = panelheight;
+            }
+            
+          	// Calculate row height based on panel heights defined through min width and calculated height;
+          	// after the wrap check, so a wrapping panel counts only in its new row
+            if (panelheight >= maxheight) {
+              maxheight = panelheight;
             }
             
             // PanelIDs, PanelPositions and PanelSizes are parallel lists matched by index.

@@ -489,11 +489,17 @@ namespace ReaderExpoCore.Source.Scheme
                         else
                         {
                             // Writing by index j requires PanelPositions to be at least as long as
-                            // PanelIDs. Sizes are stored only for resizable panels.
+                            // PanelIDs (HandleSchemeChange pads it). Sizes are stored only for
+                            // resizable panels.
                             lPanelDetails.PanelPositions[j] = new Point(lPanel.Left, lPanel.Top);
 
                             if ((lPanel.Capabilities & Capability.Resizable) != 0)
                             {
+                                // A sizes list stored shorter than PanelIDs is padded up to j.
+                                while (lPanelDetails.PanelSizes.Count <= j)
+                                {
+                                    lPanelDetails.PanelSizes.Add(Size.Empty);
+                                }
                                 lPanelDetails.PanelSizes[j] = new Size(lPanel.Width, lPanel.Height);
                             }
                         }
@@ -794,8 +800,9 @@ namespace ReaderExpoCore.Source.Scheme
             while (lXmlIndex > 0)
             {
                 // 16 is the length of "<puPanelDetails>". The new wrapper element and its
-                // puPanelName are inserted directly after that opening tag.
-                lDocumentXML = lDocumentXML.Insert(lXmlIndex + 16, "<SerialisablePanelDetails><puPanelName>" + lSchemeIteration[lCount++].InnerText + "</puPanelName>");
+                // puPanelName, the scheme name as escaped XML, are inserted directly after that
+                // opening tag.
+                lDocumentXML = lDocumentXML.Insert(lXmlIndex + 16, "<SerialisablePanelDetails><puPanelName>" + lSchemeIteration[lCount++].InnerXml + "</puPanelName>");
 
                 // The wrapper is closed just before the matching end tag. The search then resumes
                 // from that position for the next scheme.
@@ -991,20 +998,23 @@ namespace ReaderExpoCore.Source.Scheme
                 VersionNumber lSchemeVersion;
                 List<Scheme> lSchemes = LoadSchemeFile(lDefaultSchemes, out lSchemeVersion);
 
-                // Template versions 1.0 and older are only reported and nothing is loaded, though
-                // SaveSchemes below still runs.
+                // Template versions 1.0 and older are only reported and nothing is loaded; like an
+                // unknown version they return before saving, so the user file is not overwritten.
                 if (lSchemeVersion.CompareTo(new VersionNumber(1, 0)) < 0)
                 {
                     ErrorManager.Instance.FireError(MessageLevel.MinorError, "The scheme template is from a beta release of this application.", null);
+                    return;
                 }
                 else if ( lSchemeVersion.CompareTo(new VersionNumber(1, 0)) == 0)
                 {
                     ErrorManager.Instance.FireError(MessageLevel.MinorError, "The scheme template is from a beta release of this application.", null);
+                    return;
                 }
                 else if ( lSchemeVersion.CompareTo(new VersionNumber(1, 1)) == 0)
                 {
-                    // The upgrade methods read and rewrite aPath, the user file, not the template
-                    // file.
+                    // The upgrade methods read and rewrite aPath, the user file, so the template
+                    // is copied there first; the template file itself stays as it is.
+                    File.Copy(lDefaultSchemes, aPath, true);
                     bool lSuccess = Upgrade1_1_to1_2(aPath, lSchemes);
                     if (lSuccess)
                     {
@@ -1013,6 +1023,7 @@ namespace ReaderExpoCore.Source.Scheme
                 }
                 else if ( lSchemeVersion.CompareTo(new VersionNumber(1, 2)) == 0 )
                 {
+                    File.Copy(lDefaultSchemes, aPath, true);
                     Upgrade1_2_to1_3(aPath, lSchemes);
                 }
                 else if (lSchemeVersion.CompareTo(SchemesFileVersion) == 0)

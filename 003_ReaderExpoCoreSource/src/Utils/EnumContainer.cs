@@ -157,8 +157,8 @@ namespace ReaderExpoCore.Source.Utils
 
 
             // With no value or an unloadable type, LocalisedString falls back to EnumValue, which
-            // may be "".
-            if (prEnumValue == "" || enumType == null)
+            // may be "" or null.
+            if (string.IsNullOrEmpty(prEnumValue) || enumType == null)
             {
                 success = false;
             }
@@ -240,7 +240,9 @@ namespace ReaderExpoCore.Source.Utils
             if (!success)
                 retVal = null;
 
-            prEnumTypeString = retVal.ToString();
+            // A type that does not load leaves the enum type string as it was.
+            if (retVal != null)
+                prEnumTypeString = retVal.ToString();
         }
 
         public override string ToString()

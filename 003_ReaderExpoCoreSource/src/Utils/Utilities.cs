@@ -137,9 +137,9 @@ namespace ReaderExpoCore.Source.Utils
         {
             Type baseClass = lSubject;
             var isBaseClass = false;
-            // A null lSubject, or an interface type, never reaches typeof(object) and throws a
-            // NullReferenceException.
-            while (baseClass != typeof(object))
+            // The walk ends past typeof(object), whose base type is null, so object itself is
+            // tested too; a null lSubject or an interface type other than lBaseClass gives false.
+            while (baseClass != null)
             {
                 if (baseClass == lBaseClass)
                 {

@@ -47,10 +47,16 @@ namespace ReaderExpoCore.Source.Scheme.Serialiser
             // writing starts.
             Stream lStream = File.Open(prFileLocation, FileMode.Create);
 
-            XmlSerializer serialiser = new XmlSerializer(aSchemeContainer.GetType());
-            serialiser.Serialize(lStream, aSchemeContainer);
-
-            lStream.Close();
+            try
+            {
+                XmlSerializer serialiser = new XmlSerializer(aSchemeContainer.GetType());
+                serialiser.Serialize(lStream, aSchemeContainer);
+            }
+            finally
+            {
+                // Closed even when serialising throws, so the file is not left locked.
+                lStream.Close();
+            }
         }
 
         /// <summary>
