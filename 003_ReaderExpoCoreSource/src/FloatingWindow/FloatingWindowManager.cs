@@ -137,11 +137,11 @@ namespace ReaderExpoCore.Source.FloatingWindow
                 // Start a timer to draw the window
                 WindowTimer activationTimer = new WindowTimer(aUniqueID);
                 activationTimer.Interval = 10d;
+                // The handler is attached before the timer starts, so an early Elapsed is not lost.
+                activationTimer.Elapsed += new ElapsedEventHandler(DoActivationHelper);
                 activationTimer.Enabled = true;
                 // Single shot: the timer fires once, and DoActivation also disables it.
                 activationTimer.AutoReset = false;
-
-                activationTimer.Elapsed += new ElapsedEventHandler(DoActivationHelper);
 
                 GC.KeepAlive(activationTimer);
             }

@@ -713,10 +713,13 @@ namespace ReaderExpoCore.Source.Reader
                     Stream fileStream = null;
                     if ((fileStream = fileDialog.OpenFile()) != null)
                     {
-                        aCertBuffer = new byte[fileStream.Length];
-                        // A single Read call is trusted to fill the whole buffer of stream length.
-                        fileStream.Read(aCertBuffer, 0, aCertBuffer.Length);
-                        fileStream.Close();
+                        // Closed by using, also when reading throws.
+                        using (fileStream)
+                        {
+                            aCertBuffer = new byte[fileStream.Length];
+                            // A single Read call is trusted to fill the whole buffer of stream length.
+                            fileStream.Read(aCertBuffer, 0, aCertBuffer.Length);
+                        }
                         returnValue = true;
                     }
                 }
@@ -727,6 +730,7 @@ namespace ReaderExpoCore.Source.Reader
                     MessageBox.Show("Error: Could not read file from disk. Original error: " + exception.Message);
                 }
             }
+            fileDialog.Dispose();
 
             return returnValue;
         }
@@ -1027,7 +1031,11 @@ namespace ReaderExpoCore.Source.Reader
                 {
                     if (aDataType == DataType.DT2DStreamPhoto)
                     {
-                        SaveLastImage(fileName,Utilities.ConvertBitmap(aData as byte[]));
+                        // The bitmap converted from the photo stream is only saved, then disposed.
+                        using (Bitmap photo = Utilities.ConvertBitmap(aData as byte[]))
+                        {
+                            SaveLastImage(fileName, photo);
+                        }
                     }
                     else
                     {
@@ -1038,7 +1046,10 @@ namespace ReaderExpoCore.Source.Reader
                 {
                     if (aDataType == DataType.DT2DStreamPhoto)
                     {
-                        SaveIterativeImage(fileName, Utilities.ConvertBitmap(aData as byte[]));
+                        using (Bitmap photo = Utilities.ConvertBitmap(aData as byte[]))
+                        {
+                            SaveIterativeImage(fileName, photo);
+                        }
                     }
                     else
                     {

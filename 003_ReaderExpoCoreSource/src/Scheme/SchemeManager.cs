@@ -354,6 +354,8 @@ namespace ReaderExpoCore.Source.Scheme
                 if (lControl is TabControl)
                 {
                     CoreManager.Instance.ContainerPanel.Controls.Remove(lControl);
+                    // Disposing it disposes its tab pages and their panels too.
+                    lControl.Dispose();
                 }
             }
             
