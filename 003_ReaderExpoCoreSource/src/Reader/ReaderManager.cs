@@ -713,13 +713,10 @@ namespace ReaderExpoCore.Source.Reader
                     Stream fileStream = null;
                     if ((fileStream = fileDialog.OpenFile()) != null)
                     {
-                        // Closed by using, also when reading throws.
-                        using (fileStream)
-                        {
-                            aCertBuffer = new byte[fileStream.Length];
-                            // A single Read call is trusted to fill the whole buffer of stream length.
-                            fileStream.Read(aCertBuffer, 0, aCertBuffer.Length);
-                        }
+                        aCertBuffer = new byte[fileStream.Length];
+                        // A single Read call is trusted to fill the whole buffer of stream length.
+                        fileStream.Read(aCertBuffer, 0, aCertBuffer.Length);
+                        fileStream.Close();
                         returnValue = true;
                     }
                 }
@@ -730,7 +727,6 @@ namespace ReaderExpoCore.Source.Reader
                     MessageBox.Show("Error: Could not read file from disk. Original error: " + exception.Message);
                 }
             }
-            fileDialog.Dispose();
 
             return returnValue;
         }
