@@ -46,7 +46,7 @@ namespace LowLevelExample.NET
         /// <summary>
         /// Get Tag Memory From Map Sequence No for Test GUI
         /// </summary>
-        private const int SEQ_NO_UHF_GETTAGMEMFROMAMP = 5;
+        private const int SEQ_NO_UHF_GETTAGMEMFROMMAP = 5;
         #endregion
 
         #region Private members
@@ -1296,7 +1296,7 @@ namespace LowLevelExample.NET
                     case SEQ_NO_UHF_GETTID:
                     case SEQ_NO_UHF_GETMEM:
                     case SEQ_NO_UHF_GETTAGSINFIELD:
-                    case SEQ_NO_UHF_GETTAGMEMFROMAMP:
+                    case SEQ_NO_UHF_GETTAGMEMFROMMAP:
                         {
                             // The tag bytes are shown as hex in the UHF output box.
                             if ((aDataPtr != IntPtr.Zero) && (aDataLen > 0))
@@ -1632,7 +1632,7 @@ namespace LowLevelExample.NET
         void buttonGetMemoryFromMap_Click(object sender, System.EventArgs e)
         {
             byte[] tagsInField = null;
-            ErrorCode aErrorCode = UHF.GetTagMemoryFromMap(false, tagsInField, new DataDelegate(DataCallbackThreadHelper), IntPtr.Zero, SEQ_NO_UHF_GETTAGMEMFROMAMP, null, theEventCallback);
+            ErrorCode aErrorCode = UHF.GetTagMemoryFromMap(false, tagsInField, new DataDelegate(DataCallbackThreadHelper), IntPtr.Zero, SEQ_NO_UHF_GETTAGMEMFROMMAP, null, theEventCallback);
 
             if (aErrorCode != ErrorCode.SUCCESS)
             {
