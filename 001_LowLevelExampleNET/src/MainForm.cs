@@ -1530,7 +1530,7 @@ namespace LowLevelExample.NET
             {
                 // calc hex value as pair of bytes
                 aHexedChar[0] = (byte)(aBuffer[i] >> 4);
-                aHexedChar[1] = (byte)(aBuffer[i] & (byte)0x0F);
+                aHexedChar[1] = (byte)(aBuffer[i] & 0x0F);
 
                 // convert to hex numbers to ascii
                 if (aHexedChar[0] > 9)
