@@ -105,7 +105,7 @@ namespace TORRADOR.Readers.QA
             // wrapper callback. It is always zero here, and the wrappers ignore it.
             ErrorCode result = HighLevelAPI.NBM_Initialise(
                 Marshaller.GetAddressOfPinnedObject(gchAnsiString),
-                dataDel, eventDel, errorDel, progressDel, (System.IntPtr)0);
+                dataDel, eventDel, errorDel, progressDel, IntPtr.Zero);
             // The handle is freed as soon as the call returns, so the native library must not keep
             // the path pointer after initialisation. This release is not inside a finally block,
             // so an exception from the native call would leave the string pinned.
@@ -250,7 +250,7 @@ namespace TORRADOR.Readers.QA
             // The same static wrapper delegates are registered again, so native callbacks always
             // go through the same managed objects; only the real callbacks behind them change.
             return HighLevelAPI.NBM_ChangeCallbacks(dataDel, eventDel, errorDel,
-                progressDel, (System.IntPtr)0);
+                progressDel, IntPtr.Zero);
         }
 
         /// <summary>

@@ -686,7 +686,7 @@ namespace TORRADOR.Readers.QA
                 // Find size requirement for output buffer
                 errorCode = HighLevelAPI.ImageConvertFormat((int)aDestinationFormat,
                     Marshaller.GetAddressOfPinnedObject(pinnedInBuff), aInBuffer.Length,
-                    (IntPtr)0, ref outLen);
+                    IntPtr.Zero, ref outLen);
             }
             finally
             {
