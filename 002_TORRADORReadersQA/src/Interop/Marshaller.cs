@@ -128,7 +128,7 @@ namespace TORRADOR.Readers.QA.Interop
 
     internal static float PtrToFloat(IntPtr aDataPtr, int aDataLength)
     {
-      float fVal = (float)0.0;
+      float fVal = 0.0f;
       if ((aDataPtr != System.IntPtr.Zero) && (aDataLength > 0))
       {
         
