@@ -153,7 +153,7 @@ namespace ReaderExpoCore.Source.FloatingPanel
         /// <param name="aPanel">The panel to add</param>
         public void AddPanel(FloatingPanel aPanel)
         {
-            EnumContainer lPanelID = (EnumContainer)aPanel.PanelID;
+            EnumContainer lPanelID = aPanel.PanelID;
             // A second panel with the same ID is ignored, and the first one added stays
             // registered.
             if (!this.prPanelIDs.Contains(lPanelID))

@@ -814,9 +814,9 @@ namespace ReaderExpoCore.Source.Reader
             // These values overwrite the data-to-send settings after a device reset, with progress
             // kept on and image output off.
             readerSettings.puDataToSend.send = 0x4000;
-            readerSettings.puDataToSend.special = (int)(0);
-            readerSettings.puDataToSend.progress = (int)(1);
-            readerSettings.puDataToSend.sendRear = (int)(0);
+            readerSettings.puDataToSend.special = 0;
+            readerSettings.puDataToSend.progress = 1;
+            readerSettings.puDataToSend.sendRear = 0;
             readerSettings.puDataToSend.imageFormat = ImageFormats.eIfNone;
             FullPageReader.UpdateSettings(readerSettings);
         }

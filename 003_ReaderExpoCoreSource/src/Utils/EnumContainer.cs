@@ -60,7 +60,7 @@ namespace ReaderExpoCore.Source.Utils
             if (aEnumValue != null && enumType != null && Enum.IsDefined(enumType, aEnumValue))
             {
                 prEnumValue = aEnumValue.ToString();
-                prIntValue = (int)(aEnumOffset + Convert.ToInt32(aEnumValue));
+                prIntValue = aEnumOffset + Convert.ToInt32(aEnumValue);
             }
           
             // The three Store calls read prEnumValue, so they must run after it is set above.

@@ -86,9 +86,9 @@ namespace ReaderExpoCore.Source.Utils
                     {
                         // Uses the level's Description attribute as its label when it has one,
                         // else the enum name.
-                        DescriptionAttribute[] attributes = (DescriptionAttribute[]) ((MessageLevel) aLevel).GetType().GetField(aLevel.ToString()).GetCustomAttributes(typeof (DescriptionAttribute), false);
+                        DescriptionAttribute[] attributes = (DescriptionAttribute[]) aLevel.GetType().GetField(aLevel.ToString()).GetCustomAttributes(typeof (DescriptionAttribute), false);
 
-                        var levelText = attributes.Length != 0 ? attributes[0].Description : ((MessageLevel) aLevel).ToString();
+                        var levelText = attributes.Length != 0 ? attributes[0].Description : aLevel.ToString();
 
                         if (aLevel == MessageLevel.SeriousError)
                         {

@@ -53,7 +53,7 @@ namespace ReaderExpoCore.Source.Scheme.Serialiser
         {
             // The stored key code carries no modifier bits. Each flag adds its modifier back by
             // bitwise OR.
-            Keys key = (Keys)aSerialisableKey.puKeyValue;
+            Keys key = aSerialisableKey.puKeyValue;
             if (aSerialisableKey.puShift)
                 key = key | Keys.Shift;
             if (aSerialisableKey.puAlt)
