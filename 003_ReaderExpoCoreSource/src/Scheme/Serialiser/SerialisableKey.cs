@@ -33,15 +33,15 @@ namespace ReaderExpoCore.Source.Scheme.Serialiser
         /// A constructor for the SerialisableKey.
         /// </summary>
         /// <param name="aKeyValue">Value of Keys.</param>
-        /// <param name="lShift">Bool.</param>
-        /// <param name="lAlt">Bool.</param>
-        /// <param name="lCtrl">Bool.</param>
-        public SerialisableKey(Keys aKeyValue,bool lShift,bool lAlt,bool lCtrl)
+        /// <param name="aShift">Bool.</param>
+        /// <param name="aAlt">Bool.</param>
+        /// <param name="aCtrl">Bool.</param>
+        public SerialisableKey(Keys aKeyValue,bool aShift,bool aAlt,bool aCtrl)
         {
             puKeyValue = aKeyValue;
-            puShift = lShift;
-            puAlt = lAlt;
-            puCtrl = lCtrl;
+            puShift = aShift;
+            puAlt = aAlt;
+            puCtrl = aCtrl;
         }
 
         /// <summary>
@@ -82,12 +82,12 @@ namespace ReaderExpoCore.Source.Scheme.Serialiser
 
             // Each modifier flag is tested independently, so any combination can be recorded.
             if ((aKey & Keys.Control) != 0)
-                lshiftKey = true;
+                lctrlKey = true;
             if ((aKey & Keys.Alt) != 0)
                 laltKey = true;
             if ((aKey & Keys.Shift) != 0)
-                lctrlKey = true;
-            return new SerialisableKey((Keys)intVal,lctrlKey,laltKey,lshiftKey);
+                lshiftKey = true;
+            return new SerialisableKey((Keys)intVal,lshiftKey,laltKey,lctrlKey);
         }
     }
 }
