@@ -166,20 +166,20 @@ namespace ReaderExpoCore.Source.FloatingPanel
         /// <summary>
         /// Removes the specified panel from the managers collection
         /// </summary>
-        /// <param name="UniqueID">the panel to remove</param>
-        public void RemovePanel(EnumContainer UniqueID)
+        /// <param name="aUniqueID">the panel to remove</param>
+        public void RemovePanel(EnumContainer aUniqueID)
         {
             // An active panel is deactivated first, so its feature subscriptions are dropped.
-            if (this.prActivePanels.Contains(UniqueID))
+            if (this.prActivePanels.Contains(aUniqueID))
             {
-                DeactivatePanel(UniqueID);
+                DeactivatePanel(aUniqueID);
             }
-            if (this.prPanelIDs.Contains(UniqueID))
+            if (this.prPanelIDs.Contains(aUniqueID))
             {
-                this.prPanelIDs.Remove(UniqueID);
+                this.prPanelIDs.Remove(aUniqueID);
             }
             // The window manager is told to remove the ID even when it was not in the ID list.
-            this.prWindowMgr.RemoveFloatingWindow(UniqueID);
+            this.prWindowMgr.RemoveFloatingWindow(aUniqueID);
         }
 
         /// <summary>

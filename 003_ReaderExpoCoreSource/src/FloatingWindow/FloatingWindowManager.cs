@@ -252,18 +252,18 @@ namespace ReaderExpoCore.Source.FloatingWindow
         /// <summary>
         /// Gets a floating window
         /// </summary>
-        /// <param name="aName">the floating window to search for.</param>
+        /// <param name="aUniqueID">the floating window to search for.</param>
         /// <returns>the window, null if not found</returns>
-        public FloatingWindow GetFloatingWindow(Int32 aName)
+        public FloatingWindow GetFloatingWindow(Int32 aUniqueID)
         {
             // Make sure the window exists, return back if not
-            if (!HasFloatingWindow(aName))
+            if (!HasFloatingWindow(aUniqueID))
             {
                 // Returns null for an ID that was never added or has been removed.
                 return null;
             }
 
-            return this.prWindows[aName];
+            return this.prWindows[aUniqueID];
         }
 
         /// <summary>

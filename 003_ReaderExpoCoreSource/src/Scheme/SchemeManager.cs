@@ -338,8 +338,8 @@ namespace ReaderExpoCore.Source.Scheme
         /// <summary>
         /// Method for creating Scheme panels.
         /// </summary>
-        /// <param name="lScheme">Scheme.</param>
-        public void CreateSchemePanels(Scheme lScheme)
+        /// <param name="aScheme">Scheme.</param>
+        public void CreateSchemePanels(Scheme aScheme)
         {
             // HideScheme clears the existing window managers first, because the Add calls below
             // use the same dictionary keys and would clash with leftover entries.
@@ -362,42 +362,42 @@ namespace ReaderExpoCore.Source.Scheme
             // With more than one panel group, each group gets its own tab and its managers are
             // keyed by PanelName. A single group is keyed by the scheme name and sits directly on
             // the container panel.
-            if (lScheme.PanelDetails.Count > 1)
+            if (aScheme.PanelDetails.Count > 1)
             {
                 // This panel has multiple floating window managers embedded within it, each being
                 // identified by a corresponding panel in a tab on the TabControl.
-                TabControl mTabs = new TabControl();
-                mTabs.Dock = DockStyle.Fill;
-                CoreManager.Instance.ContainerPanel.Controls.Add(mTabs);
+                TabControl lTabs = new TabControl();
+                lTabs.Dock = DockStyle.Fill;
+                CoreManager.Instance.ContainerPanel.Controls.Add(lTabs);
 
-                int mCount = 0;
+                int lCount = 0;
 
-                foreach (PanelDetails curPanelDetails in lScheme.PanelDetails)
+                foreach (PanelDetails curPanelDetails in aScheme.PanelDetails)
                 {
                     // Add a tab for each panel in the tab control.
-                    mTabs.TabPages.Add(curPanelDetails.PanelName);
+                    lTabs.TabPages.Add(curPanelDetails.PanelName);
 
                     // Create a Panel for the Floating Window Managers
                     Panel lPanelFloatingWindowArea = new Panel();
                     lPanelFloatingWindowArea.Dock = DockStyle.Fill;
                     lPanelFloatingWindowArea.AutoScroll = true;
                     lPanelFloatingWindowArea.BackColor = Color.FromArgb(62, 70, 73);
-                    // mCount always equals the index of the tab page added just above.
-                    mTabs.TabPages[mCount].Controls.Add(lPanelFloatingWindowArea);
+                    // lCount always equals the index of the tab page added just above.
+                    lTabs.TabPages[lCount].Controls.Add(lPanelFloatingWindowArea);
                     CoreManager.Instance.FloatingWindowManager.Add(curPanelDetails.PanelName, new FloatingWindowManager(lPanelFloatingWindowArea));
 
                     CoreManager.Instance.PanelManager.Add(curPanelDetails.PanelName, new FloatingPanelManager(CoreManager.Instance.FloatingWindowManager[curPanelDetails.PanelName]));
-                    mCount++;
+                    lCount++;
                 }
                 
             }
             else
             {
                 // This panel only has one Floating Window Manager and thus does not need a tab control.
-                CoreManager.Instance.FloatingWindowManager.Add(lScheme.Name, new FloatingWindowManager(CoreManager.Instance.ContainerPanel));
-                CoreManager.Instance.PanelManager.Add(lScheme.Name, new FloatingPanelManager(CoreManager.Instance.FloatingWindowManager[lScheme.Name]));
+                CoreManager.Instance.FloatingWindowManager.Add(aScheme.Name, new FloatingWindowManager(CoreManager.Instance.ContainerPanel));
+                CoreManager.Instance.PanelManager.Add(aScheme.Name, new FloatingPanelManager(CoreManager.Instance.FloatingWindowManager[aScheme.Name]));
             }
-            CoreManager.Instance.SchemeInitCallback(lScheme.Name);
+            CoreManager.Instance.SchemeInitCallback(aScheme.Name);
         }
         /// <summary>
         /// Method that allows shows the Scheme which has the name which was passed in.
@@ -773,8 +773,8 @@ namespace ReaderExpoCore.Source.Scheme
         /// Method for upgrading schemes from 1.1 to 1.2.
         /// </summary>
         /// <param name="aPath">Path to saved scheme.</param>
-        /// <param name="lSchemes">List of saved schemes.</param>
-        private bool Upgrade1_1_to1_2(string aPath, List<Scheme> lSchemes)
+        /// <param name="aSchemes">List of saved schemes.</param>
+        private bool Upgrade1_1_to1_2(string aPath, List<Scheme> aSchemes)
         {
             // The in-memory schemes and their hotkeys are cleared, because the file is re-read and
             // re-added below.
@@ -789,7 +789,7 @@ namespace ReaderExpoCore.Source.Scheme
 
             // Each puName supplies the panel name for the wrapper added to the matching
             // puPanelDetails, in document order, so the two counts must be equal.
-            if (lSchemeIteration.Count != lSchemes.Count)
+            if (lSchemeIteration.Count != aSchemes.Count)
             {
                 ErrorManager.Instance.FireError(MessageLevel.SeriousError, "Failed to upgrade scheme from version 1.1 to 1.2 due to scheme count mismatch.", null);
                 return false;
@@ -841,9 +841,9 @@ namespace ReaderExpoCore.Source.Scheme
             VersionNumber lSchemeVersion;
 
             // This reassigns the parameter only. The caller's list is not changed.
-            lSchemes = LoadSchemeFile(aPath, out lSchemeVersion);
+            aSchemes = LoadSchemeFile(aPath, out lSchemeVersion);
 
-            foreach (Scheme scheme in lSchemes)
+            foreach (Scheme scheme in aSchemes)
             {
                 // AddScheme saves the file after each addition. The final SaveSchemes writes the
                 // complete set.
@@ -859,8 +859,8 @@ namespace ReaderExpoCore.Source.Scheme
         /// Method for upgrading schemes from 1.2 to 1.3.
         /// </summary>
         /// <param name="aPath">Path to saved scheme.</param>
-        /// <param name="lSchemes">List of saved schemes.</param>
-        private bool Upgrade1_2_to1_3(string aPath, List<Scheme> lSchemes)
+        /// <param name="aSchemes">List of saved schemes.</param>
+        private bool Upgrade1_2_to1_3(string aPath, List<Scheme> aSchemes)
         {
             this.RemoveAllSchemes();
 
@@ -951,9 +951,9 @@ namespace ReaderExpoCore.Source.Scheme
             lXmlDocument.Save(aPath);
 
             VersionNumber lSchemeVersion;
-            lSchemes = LoadSchemeFile(aPath, out lSchemeVersion);
+            aSchemes = LoadSchemeFile(aPath, out lSchemeVersion);
 
-            foreach (Scheme lScheme in lSchemes)
+            foreach (Scheme lScheme in aSchemes)
             {
                 this.AddScheme(lScheme);
             }

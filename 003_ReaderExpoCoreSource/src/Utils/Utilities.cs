@@ -126,22 +126,22 @@ namespace ReaderExpoCore.Source.Utils
 
         /// <summary>
         /// When you define a class you may define a base class for that class.  
-        /// This method will test to see if a class lSubject is derived from a base class lBaseClass.  
+        /// This method will test to see if a class aSubject is derived from a base class aBaseClass.  
         /// </summary>
-        /// <param name="lSubject">Is the class to be tested.</param>
-        /// <param name="lBaseClass">Is the class that lSubject is to be checked against to see if it is derived from, or is the same base class.</param>
-        /// <returns>True if lSubject is derived from lBaseClass or if lSubject is lBaseClass.
+        /// <param name="aSubject">Is the class to be tested.</param>
+        /// <param name="aBaseClass">Is the class that aSubject is to be checked against to see if it is derived from, or is the same base class.</param>
+        /// <returns>True if aSubject is derived from aBaseClass or if aSubject is aBaseClass.
         /// Returns false in any other case.
         /// </returns>
-        public static bool IsTypeOfBaseClass(Type lSubject, Type lBaseClass)
+        public static bool IsTypeOfBaseClass(Type aSubject, Type aBaseClass)
         {
-            Type baseClass = lSubject;
+            Type baseClass = aSubject;
             var isBaseClass = false;
             // The walk ends past typeof(object), whose base type is null, so object itself is
-            // tested too; a null lSubject or an interface type other than lBaseClass gives false.
+            // tested too; a null aSubject or an interface type other than aBaseClass gives false.
             while (baseClass != null)
             {
-                if (baseClass == lBaseClass)
+                if (baseClass == aBaseClass)
                 {
                     isBaseClass = true;
                     break;
