@@ -30,23 +30,23 @@ namespace ReaderExpoCore.Source.Scheme
         {
             if (aObj is VersionNumber)
             {
-                VersionNumber returnNum = aObj as VersionNumber;
-                if (Major < returnNum.Major)
+                VersionNumber lOther = aObj as VersionNumber;
+                if (Major < lOther.Major)
                 {
                     return -1;
                 }
-                else if (Major > returnNum.Major)
+                else if (Major > lOther.Major)
                 {
                     return 1;
                 }
                 else
                 {
                     // Major version is the same.
-                    if (Minor < returnNum.Minor)
+                    if (Minor < lOther.Minor)
                     {
                         return -1;
                     }
-                    else if (Minor > returnNum.Minor)
+                    else if (Minor > lOther.Minor)
                     {
                         return 1;
                     }

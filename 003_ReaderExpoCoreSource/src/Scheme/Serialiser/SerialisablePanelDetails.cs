@@ -64,20 +64,19 @@ namespace ReaderExpoCore.Source.Scheme.Serialiser
             // No null check here, unlike the scheme-level fields: a panel saved with no IDs,
             // positions or sizes throws when loaded.
             SerialisableEnumContainer[] ids = aSerialisablePanelDetails.puPanelIDs;
-            EnumContainer[] c = new EnumContainer[ids.Length];
+            EnumContainer[] panelIDs = new EnumContainer[ids.Length];
 
             for (int i = 0; i < ids.Length; i++)
             {
-                EnumContainer t = SerialisableEnumContainer.BuildEnumContainer(ids[i]);
+                EnumContainer converted = SerialisableEnumContainer.BuildEnumContainer(ids[i]);
                 // Builds a new container from the converted one's parts rather than using it
                 // directly.
-                EnumContainer d = new EnumContainer(t.EnumTypeString, t.EnumValue, t.IntegerValue);
-                c[i] = d;
+                panelIDs[i] = new EnumContainer(converted.EnumTypeString, converted.EnumValue, converted.IntegerValue);
             }
 
             // Lists are built from the stored arrays, so the restored panel does not share arrays
             // with this struct.
-            return new PanelDetails(aSerialisablePanelDetails.puPanelName, new List<EnumContainer>(c), new List<Point>(aSerialisablePanelDetails.puPanelPositions), new List<Size>(aSerialisablePanelDetails.puPanelSizes));
+            return new PanelDetails(aSerialisablePanelDetails.puPanelName, new List<EnumContainer>(panelIDs), new List<Point>(aSerialisablePanelDetails.puPanelPositions), new List<Size>(aSerialisablePanelDetails.puPanelSizes));
         }
     }
 }

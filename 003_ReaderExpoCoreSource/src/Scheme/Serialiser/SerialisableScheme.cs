@@ -76,18 +76,18 @@ namespace ReaderExpoCore.Source.Scheme.Serialiser
         {
             // Only the active feature params are saved; inactive ones are dropped and come back
             // absent on load.
-            List<EnumContainer> i = aScheme.FeatureParams.GetActiveParams();
+            List<EnumContainer> activeParams = aScheme.FeatureParams.GetActiveParams();
 
-            SerialisableEnumContainer[] featureParams = new SerialisableEnumContainer[i.Count];
-            for (int j = 0; j < i.Count; j++)
+            SerialisableEnumContainer[] featureParams = new SerialisableEnumContainer[activeParams.Count];
+            for (int j = 0; j < activeParams.Count; j++)
             {
-                featureParams[j] = SerialisableEnumContainer.BuildSerialisableEnumContainer(i[j]);
+                featureParams[j] = SerialisableEnumContainer.BuildSerialisableEnumContainer(activeParams[j]);
             }
 
             SerialisablePanelDetails[] detailsArray = new SerialisablePanelDetails[aScheme.PanelDetails.Count];
-            for (int i2 = 0; i2 < aScheme.PanelDetails.Count; i2++)
+            for (int i = 0; i < aScheme.PanelDetails.Count; i++)
             {
-                detailsArray[i2] = SerialisablePanelDetails.BuildSerialisablePanelDetails(aScheme.PanelDetails[i2]);
+                detailsArray[i] = SerialisablePanelDetails.BuildSerialisablePanelDetails(aScheme.PanelDetails[i]);
             }
             // The plugin list is copied to an array, so later changes to the scheme's plugins do
             // not reach the saved form.
