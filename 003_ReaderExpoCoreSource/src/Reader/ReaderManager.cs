@@ -249,8 +249,7 @@ namespace ReaderExpoCore.Source.Reader
         /// <param name="errorEventArgs">The args for the error, including severity</param>
         public void ErrorEventHandler(ErrorEventArgs errorEventArgs)
         {
-            MessageLevel level = errorEventArgs.MessageLevel;
-            if (level == MessageLevel.SeriousError)
+            if (errorEventArgs.MessageLevel == MessageLevel.SeriousError)
             {
                 prHasSeriousError = true;
             }
@@ -1307,8 +1306,7 @@ namespace ReaderExpoCore.Source.Reader
         {
             // This handler runs on a system-event thread, so it blocks that thread while sleeping
             // or polling.
-            PowerModes mode = e.Mode;
-            switch (mode)
+            switch (e.Mode)
             {
                 case PowerModes.Resume:
                     // Waits 5 s after resume before restoring the saved state.

@@ -329,7 +329,7 @@ namespace ReaderExpoCore.Source.Scheme
         {
         int padding = 20;
 
-        int scn_posx = padding, posx = scn_posx;
+        int posx = padding;
         int posy = padding;
         int maxheight = 0;
         int lastBottom = 0;

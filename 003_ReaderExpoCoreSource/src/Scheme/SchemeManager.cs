@@ -240,9 +240,7 @@ namespace ReaderExpoCore.Source.Scheme
         /// <param name="aScheme">A scheme for modification.</param>
         private Scheme RepairScheme(Scheme aScheme)
         {
-            Scheme returnScheme = aScheme;
-
-            foreach (PanelDetails panelDetails in returnScheme.PanelDetails)
+            foreach (PanelDetails panelDetails in aScheme.PanelDetails)
             {
                 // IDs are copied first because matching entries are removed from PanelIDs inside
                 // the loop that walks them.
@@ -296,7 +294,7 @@ namespace ReaderExpoCore.Source.Scheme
                 }
             }
 
-            return returnScheme;
+            return aScheme;
         } // RepairScheme()
 
         /// <summary>
@@ -725,9 +723,7 @@ namespace ReaderExpoCore.Source.Scheme
 
                 foreach (SerialisableScheme lScheme in deserialisedSchemes.SerialisableSchemes)
                 {
-                    Scheme lPersistedScheme = SerialisableScheme.BuildScheme(lScheme);
-                    
-                    returnList.Add(lPersistedScheme);
+                    returnList.Add(SerialisableScheme.BuildScheme(lScheme));
                 }
             }
             catch (Exception ex)
@@ -741,7 +737,7 @@ namespace ReaderExpoCore.Source.Scheme
             }
 
             return returnList;
-        } // LoadScheme()
+        } // LoadSchemeFile()
 
          /// <summary>
         /// Method for serialising schemes.

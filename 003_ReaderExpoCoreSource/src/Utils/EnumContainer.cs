@@ -165,7 +165,7 @@ namespace ReaderExpoCore.Source.Utils
 
             if (success)
             {
-                fieldInfo = enumType.GetField(prEnumValue.ToString());
+                fieldInfo = enumType.GetField(prEnumValue);
                 if (fieldInfo == null)
                     success = false;
             }
@@ -204,8 +204,7 @@ namespace ReaderExpoCore.Source.Utils
 
         public System.Type GetEnumType()
         {
-            var enumType = System.Type.GetType(prEnumTypeString, false);
-            return enumType;
+            return System.Type.GetType(prEnumTypeString, false);
         }
 
         /// <summary>
