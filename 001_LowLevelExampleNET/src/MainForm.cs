@@ -1001,8 +1001,7 @@ namespace LowLevelExample.NET
         {
             try
             {
-                Bitmap aImage = Imaging.PtrToBitmap(aDataPtr);
-                VisibleImage.Image = aImage;
+                VisibleImage.Image = Imaging.PtrToBitmap(aDataPtr);
             }
             catch (Exception aException)
             {
@@ -1025,8 +1024,7 @@ namespace LowLevelExample.NET
         {
             try
             {
-                Bitmap aImage = Imaging.PtrToBitmap(aDataPtr);
-                VisibleImageSide2.Image = aImage;
+                VisibleImageSide2.Image = Imaging.PtrToBitmap(aDataPtr);
             }
             catch (Exception aException)
             {
